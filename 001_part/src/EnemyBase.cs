@@ -8,8 +8,8 @@ using MelbeFen.Graphics;
 using MelbeFen.Graphics.Primitive;
 using MelbeFen.Graphics.Particle;
 using MelbeFen.Effect;
-using MelbeFen.Framework;
-using MelbeFen.Math;
+using static MelbeFen.Framework;
+using static MelbeFen.Math;
 using Debug = MelbeFen.Debug;
 
 /// <summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 
 using MelbeFen.Animation;
 using MelbeFen.Collision;
-using MelbeFen.Framework;
+using static MelbeFen.Framework;
 using Debug = MelbeFen.Debug;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using MelbeFen.Object;
 using MelbeFen.Setting;
-using MelbeFen.Application;
 
 namespace MelbeFen.Doll
 {
@@ -373,11 +372,11 @@ namespace MelbeFen.Doll
                         scale_apply_rate = (Parent.InheritedScaleLB + Parent.InheritedScaleRB) * 0.5f;
                         break;
 
-                    case Math.Quadrant.IorIV:
+                    case Math.Quadrant.IIorIII:
                         scale_apply_rate = (Parent.InheritedScaleLT + Parent.InheritedScaleLB) * 0.5f;
                         break;
 
-                    case Math.Quadrant.IIorIII:
+                    case Math.Quadrant.IorIV:
                         scale_apply_rate = (Parent.InheritedScaleRT + Parent.InheritedScaleRB) * 0.5f;
                         break;
 

@@ -1,6 +1,6 @@
 namespace MelbeFen.Map {
 	using Debug = MelbeFen.Debug.Logger;
-	using Math = MelbeFen.Util.Math;
+	using Math = MelbeFen.Math;
 	using File = MelbeFen.File;
 	using FileRawData = MelbeFen.File.RawData;
 

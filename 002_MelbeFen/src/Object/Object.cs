@@ -9,7 +9,6 @@ using MelbeFen.Import;
 using MelbeFen.Half;
 using MelbeFen.Util;
 using MelbeFen.Debug;
-using MelbeFen.System;
 using MelbeFen.Controller;
 
 namespace MelbeFen.Object

@@ -263,7 +263,7 @@ namespace MelbeFen.ToolBase
 	/// @param[in] is_add_rect	GUI矩形追加するか
 	//--------------------------------------------------
 		protected bool addInputBox_<Type>( float indent, float input_size, ref Vector2 pos, ref InputBase<Type> input, ref Type value,
-			string label, bool is_add_rect=true )
+			string label = "", bool is_add_rect=true )
 		{
 			Vector2 tmpPos = pos;
 

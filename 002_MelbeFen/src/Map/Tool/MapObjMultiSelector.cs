@@ -117,7 +117,7 @@ namespace MelbeFen.Map.Tool
       // Counts differ when addItem dropped an entry, e.g. a null creation result.
       if (item_list.Count != Items.Count)
       {
-        Debug.Log("WTF");
+        UnityEngine.Debug.Log("WTF");
       }
     }
 

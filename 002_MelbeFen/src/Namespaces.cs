@@ -1,0 +1,9 @@
+// Namespaces that files import but that hold nothing yet; each is declared so that its using compiles.
+namespace MelbeFen.Half {}
+namespace MelbeFen.Physics {}
+namespace MelbeFen.Animation {}
+namespace MelbeFen.Effect {}
+namespace MelbeFen.Setting {}
+namespace MelbeFen.Resource {}
+namespace MelbeFen.Import {}
+namespace MelbeFen.Motion {}
