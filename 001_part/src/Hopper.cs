@@ -469,7 +469,7 @@ class Hopper : EnemyBase
                                 // The bind request attaches to the target's "Head" part and is
                                 // placed behind it.
                                 DollObject.BindArg arg = new DollObject.BindArg();
-                                arg.BindType = BindTypeId.REQUEST;
+                                arg.BindType = BindTypeId.Attach;
                                 arg.BindOrder = BindOrderId.BACK;
                                 arg.BindFrip = BindFripId.FOCUS;
                                 Parts p = db.tryGetPart("Head");

@@ -3,6 +3,7 @@ using UnityEngine;
 
 using MelbeFen;
 using MelbeFen.Map;
+using MelbeFen.Graphics;
 using MelbeFen.Graphics.Particle;
 using static MelbeFen.Math;
 using MyMath = MelbeFen.Math;

@@ -90,12 +90,9 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            ResetAreas();
-            sLines = new List<string>();
+            ClearFrame();
             LastFrameLines = new List<string>();
-            sIndent = 0;
-            sMouseDown = sClickUsed = sFocusClaimed = sInWindow = false;
-            sFieldCount = 0;
+            sMouseDown = false;
             sFocusIndex = -1;
             sDragId = null;
             depth = 0;
@@ -105,13 +102,18 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
+            ClearFrame();
+            sMouse = new Vector2(Input.MouseScreen.x, Screen.height - Input.MouseScreen.y);
+            sMouseDown = Input.GetMouseButtonDown(0);
+        }
+
+        static void ClearFrame()
+        {
             ResetAreas();
             sLines = new List<string>();
             sIndent = 0;
             sFieldCount = 0;
             sClickUsed = sFocusClaimed = sInWindow = false;
-            sMouse = new Vector2(Input.MouseScreen.x, Screen.height - Input.MouseScreen.y);
-            sMouseDown = Input.GetMouseButtonDown(0);
         }
 
         internal static void EndFrame()

@@ -75,7 +75,7 @@ namespace MelbeFen.Collision
 		public GameObject Parent { get; set; }
 
 		//最接近点の取得
-		public bool GetClosestPoint(out Vector3 closest_pos, Vector3 base_pos)
+		public bool GetClosestPoint(ref Vector3 closest_pos, Vector3 base_pos)
 		{
 			if (mCollider != null)
 			{
@@ -347,6 +347,7 @@ namespace MelbeFen.Collision
 		Circle = 1,					///< 円
 		Capsule = 2,					///< カプセル
 		Rect = 3,						///< 矩形
+		Box = Rect, BOX = Rect, AABB = Rect,
 
 	};
 }

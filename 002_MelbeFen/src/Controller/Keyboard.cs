@@ -17,7 +17,8 @@ namespace MelbeFen.Controller
             Z,
             X,
             C,
-            InputKeyNum
+            InputKeyNum,
+            Jump = Z, CLR = Up, Fall = Down, Walk = C, Attack = X
         }
 
         private enum KeyState

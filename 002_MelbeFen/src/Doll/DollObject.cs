@@ -326,7 +326,8 @@ public class DollObject : CommonObject {
         /// <summary>
         /// 同じ向き
         /// </summary>
-        Same
+        Same,
+        FOCUS = None, Normal = Reverse
     }
     
     /// <summary>
@@ -344,7 +345,8 @@ public class DollObject : CommonObject {
         /// <summary>
         /// 同値
         /// </summary>
-        Same
+        Same,
+        BACK = Below, FRONT = Above, Regular = Above
     }
 
     /// <summary>
@@ -1031,7 +1033,7 @@ public class DollObject : CommonObject {
     /// <param name="mot"></param>
     /// <param name="key"></param>
     /// <param name="step"></param>
-    public void changeMotion(string mot_name, int key, float step, bool is_force = false) {
+    public void changeMotion(string mot_name, int key = 0, float step = 0.0f, bool is_force = false) {
         int mot = -1;
         if(mMotionDictionary.TryGetValue(mot_name, out mot)) {
             changeMotion(mot, key, step, is_force);
@@ -1039,7 +1041,7 @@ public class DollObject : CommonObject {
             Debug.Logger.AddLog(DollName, "モーション[" + mot_name + "]が見つかりません");
         }
     }
-    public void changeMotion(int mot, int key, float step, bool is_force = false) {
+    public void changeMotion(int mot, int key, float step = 0.0f, bool is_force = false) {
         // Only the first request in a frame is kept unless is_force is set. It is applied and
         // cleared in the next Update.
         if(!IsReserveChangeMotion || is_force) {
@@ -1075,7 +1077,7 @@ public class DollObject : CommonObject {
     /// <param name="key"></param>
     /// <param name="step"></param>
     /// <returns></returns>
-    public bool changeOtherMotion(string mot_name, int key, float step, bool is_force = false) {
+    public bool changeOtherMotion(string mot_name, int key = 0, float step = 0.0f, bool is_force = false) {
         if(CurrentMotionName != mot_name && !IsChangingMotion) {
             changeMotion(mot_name, key, step, is_force);
             return true;

@@ -15,7 +15,8 @@ namespace MelbeFen.Graphics
 			DeformTextureAdd,
 
 			Unknown,
-			Num
+			Num,
+			ADD = DeformTextureAdd, Add = DeformTextureAdd, add = DeformTextureAdd, Default = DeformTexture
 		}
 
 		//------------------------------------------------
