@@ -74,6 +74,8 @@ namespace UnityEngine
         static bool sInWindow;
         static int sWindowId;
         static Rect sWindowRect;
+        static readonly List<Action> sPendingWindows = new List<Action>();
+        static readonly Dictionary<int, Rect> sMovedWindows = new Dictionary<int, Rect>();
         static int? sDragId;
         static Vector2 sDragLast;
 
@@ -95,6 +97,7 @@ namespace UnityEngine
             sMouseDown = false;
             sFocusIndex = -1;
             sDragId = null;
+            sMovedWindows.Clear();
             depth = 0;
             color = Color.white;
             backgroundColor = Color.white;
@@ -114,10 +117,16 @@ namespace UnityEngine
             sIndent = 0;
             sFieldCount = 0;
             sClickUsed = sFocusClaimed = sInWindow = false;
+            sPendingWindows.Clear();
         }
 
         internal static void EndFrame()
         {
+            foreach (var window in sPendingWindows)
+            {
+                window();
+            }
+            sPendingWindows.Clear();
             // A click that no text field took clears the focus.
             if (sMouseDown && !sFocusClaimed)
             {
@@ -213,26 +222,37 @@ namespace UnityEngine
 
         // ---- windows, groups, scroll views ----
 
+        // As in the engine, a window's function runs after every OnGUI of the frame, so what it changes in the
+        // caller's rect while it runs survives into the next frame; a drag shows in the rect returned next frame.
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
-            sLines.Add(new string(' ', sIndent * 2) + "window '" + text + "' " + Format(clientRect));
-            bool outerInWindow = sInWindow;
-            int outerId = sWindowId;
-            Rect outerRect = sWindowRect;
+            Rect moved;
+            if (sMovedWindows.TryGetValue(id, out moved))
+            {
+                sMovedWindows.Remove(id);
+                clientRect = moved;
+            }
+            sPendingWindows.Add(() => RunWindow(id, clientRect, func, text));
+            return clientRect;
+        }
+
+        static void RunWindow(int id, Rect clientRect, WindowFunction func, string text)
+        {
+            sLines.Add("window '" + text + "' " + Format(clientRect));
             sInWindow = true;
             sWindowId = id;
             sWindowRect = clientRect;
-            // Windows live in screen coordinates, whatever groups are open.
+            // Windows live in screen coordinates.
             Push(clientRect.x, clientRect.y, clientRect, clientRect.width, false);
-            sIndent++;
+            sIndent = 1;
             func(id);
-            sIndent--;
+            sIndent = 0;
             Pop();
-            Rect result = sWindowRect;
-            sInWindow = outerInWindow;
-            sWindowId = outerId;
-            sWindowRect = outerRect;
-            return result;
+            if (!sWindowRect.Equals(clientRect))
+            {
+                sMovedWindows[id] = sWindowRect;
+            }
+            sInWindow = false;
         }
 
         // A press on the window that no control took starts a drag; the window follows the mouse while the button is held.
