@@ -81,9 +81,10 @@ public class DollBase : DollObject
 		loadDoll(GetDataDirName());
 	}
 
-	protected override void Update()
+	protected override void LateUpdate()
 	{
-		// Freed before base.Update, which then drops the binders from BindParent this frame.
+		// Freed after every Update of the frame: binders update their target from their own Update, and
+		// must not lose it halfway.
 		int releaseCount = 0;
 		foreach(var binder in BindParent)
 		{
@@ -105,7 +106,7 @@ public class DollBase : DollObject
 			}
 		}
 
-		base.Update();
+		base.LateUpdate();
 	}
 
 	protected virtual void DoDamage(DamageArg arg)

@@ -54,6 +54,8 @@ class EnemyTemplate : EnemyBase
     /// </summary>
     protected override void Update()
     {
+        // A bound partner runs this doll's update early; it runs once a frame.
+        if (mIsAlreadyUpdate) return;
         // Base update handles the damage tint, death effect and gauge even while editing; only the
         // behaviour below is skipped.
         base.Update();

@@ -72,6 +72,8 @@ class FootBat : EnemyBase
     /// </summary>
     protected override void Update()
     {
+        // A bound partner runs this doll's update early; it runs once a frame.
+        if (mIsAlreadyUpdate) return;
         base.Update();
 
         // イベント更新(イベント名毎ではなく状態別にやったほうが綺麗)

@@ -63,6 +63,8 @@ class Hopper : EnemyBase
 
     protected override void Update()
     {
+        // A bound partner runs this doll's update early; it runs once a frame.
+        if (mIsAlreadyUpdate) return;
         base.Update();
 
         // In edit mode only base.Update runs, so no AI, hitboxes or sounds fire.

@@ -900,6 +900,8 @@ public class PlayerBase : DollBase
 
 	protected override void Update()
 	{
+		// A bound partner runs this doll's update early; it runs once a frame.
+		if(mIsAlreadyUpdate) return;
 		base.Update();
 
 		mInput.update();

@@ -33,6 +33,8 @@ class Wolf : EnemyBase
 
     protected override void Update()
     {
+        // A bound partner runs this doll's update early; it runs once a frame.
+        if (mIsAlreadyUpdate) return;
         base.Update();
         // Distance is taken before the IsEdit check so it is already at hand for the AI switch.
         // Only the horizontal component drives decisions.
@@ -171,7 +173,7 @@ class Wolf : EnemyBase
                     // 攻撃終了
                     var frame = Random.Range(0, CurrentKeyFrameLength);
                     changeMotion(-1, frame);
-                    if (BindTarget) { changeMotion(-1, frame); }
+                    if (BindTarget) { BindTarget.changeMotion(-1, frame); }
                 }
                 break;
             case "BiteFinish":

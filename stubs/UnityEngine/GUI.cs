@@ -215,9 +215,14 @@ namespace UnityEngine
             return image == null ? "[texture null]" : "[texture " + image.width + "x" + image.height + "]";
         }
 
+        // Records what shows of a control: its rect cut to the open window, group or scroll view.
         static void Record(string kind, string text, Rect abs, string suffix = "")
         {
-            sLines.Add(new string(' ', sIndent * 2) + kind + " \"" + text + "\" " + Format(abs) + suffix);
+            Rect clip = Top.Clip;
+            float x = Mathf.Max(abs.x, clip.x);
+            float y = Mathf.Max(abs.y, clip.y);
+            var shown = new Rect(x, y, Mathf.Max(0, Mathf.Min(abs.xMax, clip.xMax) - x), Mathf.Max(0, Mathf.Min(abs.yMax, clip.yMax) - y));
+            sLines.Add(new string(' ', sIndent * 2) + kind + " \"" + text + "\" " + Format(shown) + suffix);
         }
 
         // ---- windows, groups, scroll views ----

@@ -21,6 +21,53 @@ static class GameScene
         return (PlayerBase)Framework.MainPlayer;
     }
 
+    // The same scene with the enemies removed, for the player's own moves.
+    public static PlayerBase StartAlone()
+    {
+        var player = Start();
+        foreach (var doll in MelbeFen.Doll.DollObject.DollList)
+        {
+            if (doll != player)
+            {
+                UnityEngine.Object.Destroy(doll.gameObject);
+            }
+        }
+        StandIn.Step();
+        return player;
+    }
+
+    // The scene with only the named enemies left.
+    public static PlayerBase StartWith(params string[] enemies)
+    {
+        var player = Start();
+        foreach (var doll in MelbeFen.Doll.DollObject.DollList)
+        {
+            if (doll != player && Array.IndexOf(enemies, doll.GetType().Name) < 0)
+            {
+                UnityEngine.Object.Destroy(doll.gameObject);
+            }
+        }
+        StandIn.Step();
+        return player;
+    }
+
+    public static EnemyBase Enemy(string typeName)
+    {
+        foreach (var doll in MelbeFen.Doll.DollObject.DollList)
+        {
+            if (doll.GetType().Name == typeName)
+            {
+                return (EnemyBase)doll;
+            }
+        }
+        return null;
+    }
+
+    public static void Place(MelbeFen.Doll.DollObject doll, float x, float y = 1)
+    {
+        doll.MainCharaPoint.forceSetPos(new Vector3(x, y, 0));
+    }
+
     public static void Hold(int frames, params KeyCode[] keys)
     {
         foreach (var key in keys)
@@ -34,7 +81,7 @@ static class GameScene
         }
     }
 
-    public static Vector3 Position(this PlayerBase player)
+    public static Vector3 Position(this MelbeFen.Doll.DollObject player)
     {
         return player.MainCharaPoint.Position;
     }

@@ -3,13 +3,13 @@ using UnityEngine;
 using Xunit;
 
 // FirstScene: ground at y 0 from x -1000 to 1000, walls at both ends, a one-way floor at y 150 from x -600 to -300,
-// start slot 0 at (0, 1). Ryoko's facing after RightArrow is Frip 1, which moves her toward -x.
+// start slot 0 at (0, 1); the enemies are taken away. Ryoko's facing after RightArrow is Frip 1, which moves her toward -x.
 public class PlayerMoveTests
 {
     [Fact]
     public void SheStartsStandingAtSlotZeroWithTheCameraOnHerAndTheLifeGauge()
     {
-        var ryoko = GameScene.Start();
+        var ryoko = GameScene.StartAlone();
         Assert.Equal("Ryoko", ryoko.GetType().Name);
         Assert.Equal(0, ryoko.Position().x, 1);
         Assert.InRange(ryoko.Position().y, 0, 2);
@@ -24,7 +24,7 @@ public class PlayerMoveTests
     [Fact]
     public void ArrowsRunBothWaysWalkIsSlowerAndADoubleTapDashes()
     {
-        var ryoko = GameScene.Start();
+        var ryoko = GameScene.StartAlone();
         GameScene.Hold(10, KeyCode.RightArrow);
         var run = -ryoko.Position().x;
         Assert.InRange(run, 100, 200);
@@ -52,7 +52,7 @@ public class PlayerMoveTests
     [Fact]
     public void SheStaysOnTheFloorAndStopsAtTheWall()
     {
-        var ryoko = GameScene.Start();
+        var ryoko = GameScene.StartAlone();
         GameScene.Hold(120, KeyCode.RightArrow);
         Assert.InRange(ryoko.Position().x, -1000, -900);
         Assert.InRange(ryoko.Position().y, 0, 2);
@@ -61,7 +61,7 @@ public class PlayerMoveTests
     [Fact]
     public void ZJumpsTwiceInTheAirAndSheLandsAgain()
     {
-        var ryoko = GameScene.Start();
+        var ryoko = GameScene.StartAlone();
         GameScene.Hold(1, KeyCode.Z);
         StandIn.Step(7);
         var single = ryoko.Position().y;
@@ -89,7 +89,7 @@ public class PlayerMoveTests
     [Fact]
     public void DownTwiceDropsThroughAOneWayFloorOnly()
     {
-        var ryoko = GameScene.Start();
+        var ryoko = GameScene.StartAlone();
         StandOnTheOneWayFloor(ryoko);
 
         GameScene.Hold(1, KeyCode.DownArrow);
@@ -108,7 +108,7 @@ public class PlayerMoveTests
     [Fact]
     public void TheOneWayFloorHoldsHerWithoutDown()
     {
-        var ryoko = GameScene.Start();
+        var ryoko = GameScene.StartAlone();
         StandOnTheOneWayFloor(ryoko);
         GameScene.Hold(20, KeyCode.DownArrow);
         StandIn.Step(30);

@@ -174,16 +174,14 @@ namespace MelbeFen.Collision
 				}
 			}
 
-			//衝突検出が起きない場合は当たり判定で拾いたいので、衝突してから処理する
-
-
-			mContactFloor = findGroundFloor();
-
 		}
 
 
 		protected virtual void Update()
 		{
+			//衝突検出が起きない場合は当たり判定で拾いたいので、衝突してから処理する
+			mContactFloor = findGroundFloor();
+
 			IsPreAir = IsAir;
 			IsAir = mContactFloor == null;
 
