@@ -63,6 +63,21 @@ static class GameScene
         return null;
     }
 
+    // Keeps a standing Hopper just in front of her until it has leapt onto her head.
+    public static EnemyBase HopperOnHerHead(PlayerBase player)
+    {
+        var hopper = Enemy("Hopper");
+        for (int i = 0; i < 600 && !player.IsBinded; i++)
+        {
+            if (hopper.CurrentMotionName == "Stand0" || hopper.CurrentMotionName == "Walk")
+            {
+                Place(hopper, player.Position().x - 80);
+            }
+            StandIn.Step();
+        }
+        return hopper;
+    }
+
     public static void Place(MelbeFen.Doll.DollObject doll, float x, float y = 1)
     {
         doll.MainCharaPoint.forceSetPos(new Vector3(x, y, 0));
