@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: audio clips and sources (silent, timed by the frame clock) and the file loading request. Written from the project's callers; not Unity's code.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -60,6 +61,9 @@ namespace UnityEngine
         // Engine.Time at which the last started sound ends; +infinity while a looping clip plays.
         float mEndTime = float.NegativeInfinity;
 
+        // What the sources started this frame, as "clip volume" (the driver reads it back).
+        internal static readonly List<string> Played = new List<string>();
+
         public AudioClip clip { get; set; }
 
         public bool loop { get; set; }
@@ -78,6 +82,7 @@ namespace UnityEngine
                 return;
             }
             mEndTime = loop ? float.PositiveInfinity : Engine.Time + clip.Length;
+            Played.Add(clip.name + " " + volume.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
@@ -85,6 +90,7 @@ namespace UnityEngine
             if (clip != null)
             {
                 mEndTime = Math.Max(mEndTime, Engine.Time + clip.Length);
+                Played.Add(clip.name + " " + (volume * volumeScale).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 

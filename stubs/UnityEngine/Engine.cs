@@ -143,6 +143,7 @@ namespace UnityEngine
         internal static void Frame()
         {
             Input.BeginFrame();
+            AudioSource.Played.Clear();
             RunStarts();
             Broadcast("FixedUpdate");
             Physics2D.Simulate(DeltaTime);
@@ -280,6 +281,12 @@ namespace UnityEngine
         public static IReadOnlyList<string> GuiLines
         {
             get { return GUI.LastFrameLines; }
+        }
+
+        // The sounds that sources started in the last frame, as "clip volume".
+        public static IReadOnlyList<string> Sounds
+        {
+            get { return AudioSource.Played.ToArray(); }
         }
 
         // The live scene objects, in creation order.
