@@ -5,24 +5,15 @@ using Xunit;
 // Each enemy alone with Ryoko, driven by its own AI.
 public class EnemyTests
 {
-    static bool StepUntil(Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            StandIn.Step();
-        }
-        return done();
-    }
-
     [Fact]
     public void AHopperLeapsOntoHerHeadAndBites()
     {
         var ryoko = GameScene.StartWith("Hopper");
         var hopper = GameScene.HopperOnHerHead(ryoko);
         Assert.True(ryoko.IsBinded);
-        Assert.True(StepUntil(() => hopper.CurrentMotionName == "BindHead", 30));
+        Assert.True(GameScene.StepUntil(() => hopper.CurrentMotionName == "BindHead", 30));
         Assert.StartsWith("Hopper_BindedHead", ryoko.CurrentMotionName);
-        Assert.True(StepUntil(() => ryoko.HP < 100, 120));
+        Assert.True(GameScene.StepUntil(() => ryoko.HP < 100, 120));
         Assert.Empty(StandIn.Errors);
     }
 
@@ -35,7 +26,7 @@ public class EnemyTests
         StandIn.Step(20);
         Assert.InRange(bat.Position().y, 100, 400);
         var x = bat.Position().x;
-        Assert.True(StepUntil(() => ryoko.HP < 100, 300));
+        Assert.True(GameScene.StepUntil(() => ryoko.HP < 100, 300));
         Assert.Equal(85, ryoko.HP);
         Assert.NotEqual(x, bat.Position().x);
         Assert.Empty(StandIn.Errors);
@@ -47,12 +38,12 @@ public class EnemyTests
         var ryoko = GameScene.StartWith("Wolf");
         var wolf = GameScene.Enemy("Wolf");
         var x = wolf.Position().x;
-        Assert.True(StepUntil(() => wolf.CurrentMotionName == "Attack", 200));
+        Assert.True(GameScene.StepUntil(() => wolf.CurrentMotionName == "Attack", 200));
         Assert.True(wolf.Position().x < x);
-        Assert.True(StepUntil(() => wolf.CurrentMotionName == "Bite", 200));
+        Assert.True(GameScene.StepUntil(() => wolf.CurrentMotionName == "Bite", 200));
         Assert.True(ryoko.IsBinded);
         var hp = ryoko.HP;
-        Assert.True(StepUntil(() => ryoko.HP < hp, 60));
+        Assert.True(GameScene.StepUntil(() => ryoko.HP < hp, 60));
         Assert.Empty(StandIn.Errors);
     }
 }

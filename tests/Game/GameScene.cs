@@ -83,6 +83,16 @@ static class GameScene
         doll.MainCharaPoint.forceSetPos(new Vector3(x, y, 0));
     }
 
+    // Steps until done, at most the given frames; says whether it got done.
+    public static bool StepUntil(Func<bool> done, int frames)
+    {
+        for (int i = 0; i < frames && !done(); i++)
+        {
+            StandIn.Step();
+        }
+        return done();
+    }
+
     public static void Hold(int frames, params KeyCode[] keys)
     {
         foreach (var key in keys)

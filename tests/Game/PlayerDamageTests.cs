@@ -6,15 +6,6 @@ using Xunit;
 
 public class PlayerDamageTests
 {
-    static bool StepUntil(Func<bool> done, int frames)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            StandIn.Step();
-        }
-        return done();
-    }
-
     // The debug job: holding D, a drag of the mouse hits her with a tenth of its length.
     static void DragHit(float fromX, float toX)
     {
@@ -34,7 +25,7 @@ public class PlayerDamageTests
     {
         var ryoko = GameScene.StartWith("FootBat");
         GameScene.Place(ryoko, -500);
-        Assert.True(StepUntil(() => ryoko.HP < 100, 300));
+        Assert.True(GameScene.StepUntil(() => ryoko.HP < 100, 300));
         StandIn.Step(2);
         Assert.StartsWith("Damage", ryoko.CurrentMotionName);
         Assert.Contains("texture \"[texture 128x16]\" (20, 32, 109, 16)", StandIn.GuiLines);
@@ -45,12 +36,12 @@ public class PlayerDamageTests
     {
         var ryoko = GameScene.StartAlone();
         DragHit(640, 1040);
-        Assert.True(StepUntil(() => ryoko.CurrentMotionName.StartsWith("Down"), 120));
+        Assert.True(GameScene.StepUntil(() => ryoko.CurrentMotionName.StartsWith("Down"), 120));
         StandIn.Step(20);
         Assert.StartsWith("Down", ryoko.CurrentMotionName);
         GameScene.Hold(1, KeyCode.X);
-        Assert.True(StepUntil(() => ryoko.CurrentMotionName.Contains("StandUp"), 10));
-        Assert.True(StepUntil(() => ryoko.CurrentMotionName.StartsWith("Stand") && !ryoko.CurrentMotionName.Contains("Up"), 60));
+        Assert.True(GameScene.StepUntil(() => ryoko.CurrentMotionName.Contains("StandUp"), 10));
+        Assert.True(GameScene.StepUntil(() => ryoko.CurrentMotionName.StartsWith("Stand") && !ryoko.CurrentMotionName.Contains("Up"), 60));
         Assert.Equal(99, ryoko.HP);
     }
 
@@ -92,11 +83,11 @@ public class PlayerDamageTests
         var ryoko = GameScene.Start();
         ryoko.HP = 0;
         GameScene.Hold(1, KeyCode.R);
-        Assert.True(StepUntil(() => Fader.instance.Alpha == 1, 15));
-        Assert.True(StepUntil(() => MelbeFen.Framework.MainPlayer != ryoko, 30));
+        Assert.True(GameScene.StepUntil(() => Fader.instance.Alpha == 1, 15));
+        Assert.True(GameScene.StepUntil(() => MelbeFen.Framework.MainPlayer != ryoko, 30));
 
         var fresh = (PlayerBase)MelbeFen.Framework.MainPlayer;
-        Assert.True(StepUntil(() => Fader.instance.Alpha == 0, 30));
+        Assert.True(GameScene.StepUntil(() => Fader.instance.Alpha == 0, 30));
         Assert.False(ryoko);
         Assert.Equal(100, fresh.HP);
         Assert.Equal(0, fresh.Position().x, 0);
