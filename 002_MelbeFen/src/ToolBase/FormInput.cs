@@ -78,6 +78,7 @@ namespace MelbeFen.ToolBase
 			// does not replace what the user is typing.
 			if ( !isFocus() ) {
 				mValueStr = value.ToString("F2");
+				mPreValueStr = mValueStr;
 			}
 		}
 

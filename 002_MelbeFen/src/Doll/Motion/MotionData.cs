@@ -9,7 +9,7 @@ namespace MelbeFen.Doll.Motion
 {
     public class MotionData
     {
-        public string Path { get; set; } = "";
+        public string Path { get; set; }
         public string Name { get; set; } = "";
 
         private List<BaseData> mBaseData = new List<BaseData>();

@@ -64,7 +64,7 @@ namespace MelbeFen.Doll.Tool
 			{
 				while (mPartsInfoList.Count < dollObject.getPartsNum())
 				{
-					mPartsInfoList.Add(new PartsInfo());
+					mPartsInfoList.Add(new PartsInfo() { Parent = { ParentWindow = this }, TexturePath = { ParentWindow = this } });
 				}
 				mScroll = GUI.BeginScrollView(viewRect, mScroll, contentsRect, false, true);
 
