@@ -6,6 +6,7 @@
 //   wait N           run N frames
 //   mouse X Y        move the mouse to screen point X,Y (GUI coordinates, from the top left)
 //   click [X Y]      press and release the left button, there
+//   scroll N         turn the mouse wheel N notches down (negative: up); a scroll view under the mouse follows
 //   type TEXT        type TEXT into the field last clicked
 //   screen           print what the last frame's OnGUI drew
 //   scene            print each live GameObject with its world position, indented under its parent
@@ -70,6 +71,10 @@ static class Player
 			StandIn.SetMouseButton(0, true);
 			StandIn.Step();
 			StandIn.SetMouseButton(0, false);
+			StandIn.Step();
+			break;
+		case "scroll":
+			StandIn.Scroll(-float.Parse(words[1]));
 			StandIn.Step();
 			break;
 		case "type":

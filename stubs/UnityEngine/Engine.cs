@@ -267,6 +267,7 @@ namespace UnityEngine
             Input.Hold(KeyCode.Mouse0 + button, down);
         }
 
+        // Turns the mouse wheel delta notches, as Input.GetAxis("Mouse ScrollWheel") reads it: positive is a turn up.
         public static void Scroll(float delta)
         {
             Input.AddScroll(delta);

@@ -249,8 +249,20 @@ namespace UnityEngine
             sWindowRect = clientRect;
             // Windows live in screen coordinates.
             Push(clientRect.x, clientRect.y, clientRect, clientRect.width, false);
+            int depth = sAreas.Count;
             sIndent = 1;
-            func(id);
+            try
+            {
+                func(id);
+            }
+            catch (Exception e)
+            {
+                // As Engine.Call does for messages: the exception is logged, what the window opened is closed, and
+                // the frame goes on.
+                StandIn.Errors.Add(e);
+                Console.Error.WriteLine(e);
+                sAreas.RemoveRange(depth, sAreas.Count - depth);
+            }
             sIndent = 0;
             Pop();
             if (!sWindowRect.Equals(clientRect))
@@ -299,10 +311,16 @@ namespace UnityEngine
             Pop();
         }
 
-        // Content at viewRect's top-left shows at position's top-left when the scroll position is zero.
+        // Content at viewRect's top-left shows at position's top-left when the scroll position is zero. The wheel
+        // over the view's visible part scrolls it, 20 pixels a notch (a turn up scrolls up), within its content.
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical)
         {
             Rect abs = ToAbsolute(position);
+            float wheel = Input.GetAxis("Mouse ScrollWheel");
+            if (wheel != 0 && Inside(abs, sMouse) && Inside(Top.Clip, sMouse))
+            {
+                scrollPosition.y = Math.Max(0, Math.Min(scrollPosition.y - wheel * 20, viewRect.height - position.height));
+            }
             Push(abs.x - viewRect.x - scrollPosition.x, abs.y - viewRect.y - scrollPosition.y, abs, viewRect.width, true);
             return scrollPosition;
         }

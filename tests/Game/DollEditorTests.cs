@@ -213,6 +213,66 @@ public class DollEditorTests : IDisposable
     }
 
     [Fact]
+    public void AValueTypedAKeyAFrameStaysInItsBoxAndTheBoxShowsTheRealValueOnceTheMouseLeaves()
+    {
+        var ryoko = Open();
+        var neck = ryoko.getPart(3);
+        Click(Near(PartsList, "textfield", "Neck", 2));
+        StandIn.Type(new string('\b', 20));
+        foreach (char key in "BodyTop")
+        {
+            StandIn.Type(key.ToString());
+            StandIn.Step();
+        }
+        Assert.Same(ryoko.getPart(1), neck.Parent);
+
+        // An Index below 0 is kept as 0, and the box says so once the mouse is off the window.
+        var index = Near(Main, "label", "Index", 1);
+        Click(index);
+        StandIn.Type(new string('\b', 8) + "-");
+        StandIn.Step();
+        StandIn.Type("5");
+        StandIn.Step();
+        Assert.Equal("-5", Near(Main, "label", "Index", 1).Text);
+        StandIn.SetMouse(640, 700);
+        StandIn.Step();
+        Assert.Equal(0, ryoko.getMotionData().getIndex(Editor.EditPart, Editor.EditKeyFrame));
+        Assert.Equal("0", Near(Main, "label", "Index", 1).Text);
+    }
+
+    [Fact]
+    public void TheWheelScrollsTheMotionListToAMotionAddedPastItsEnd()
+    {
+        var ryoko = Open();
+        Button(MotionList, "追加");
+        var added = ryoko.getMotionData(ryoko.MotionNum - 1).Name;
+        var first = Near(MotionList, "textfield", "Stand0");
+        StandIn.SetMouse(first.Rect.center.x, first.Rect.center.y);
+        StandIn.Scroll(-40);
+        StandIn.Step();
+        Click(Near(MotionList, "textfield", added, -2));
+        Assert.Equal(ryoko.MotionNum - 1, Editor.EditMotion);
+        Assert.Contains("label \"Motion: [" + added + "]\"", string.Join("\n", StandIn.GuiLines));
+    }
+
+    [Fact]
+    public void AnExceptionInAWindowIsLoggedAndTheFrameGoesOn()
+    {
+        // Two parts named Head: the load's Dictionary.Add throws inside the window's button.
+        var ryoko = Open();
+        var saved = Path.Combine(mTemp, "data", "Doll", "Ryoko", "chara.dat");
+        Answer(saved, saved);
+        Enter(Near(PartsList, "textfield", "Neck"), "Head");
+        Button(Main, "保存");
+        Button(Main, "読込");
+        Assert.IsType<ArgumentException>(Assert.Single(StandIn.Errors));
+
+        StandIn.Step();
+        Assert.Contains("label \"Motion: [" + ryoko.CurrentMotionName + "]\"", string.Join("\n", StandIn.GuiLines));
+        Assert.NotEmpty(Controls(PartsList));
+    }
+
+    [Fact]
     public void EachKeyIsReachedRetimedAndAKeyAdded()
     {
         var ryoko = Open();

@@ -15,6 +15,8 @@ static class GameScene
         // capacity), so a fresh scene in the same process starts from an empty pool.
         var pool = typeof(ParticleMgr).GetField("mParticle", BindingFlags.NonPublic | BindingFlags.Static);
         ((IList)pool.GetValue(null)).Clear();
+        // A camera shake that the last test's hits started ends here too.
+        CameraSetting.setQuake(0, 0);
         Environment.CurrentDirectory = Repo.Root;
         new GameObject("Root").AddComponent<Root>();
         StandIn.Step(10);

@@ -301,6 +301,33 @@ public class MapEditorTests
     }
 
     [Fact]
+    public void AFloorStartTypedAKeyAFrameOrDraggedWithTheRightButtonMovesTheFloor()
+    {
+        Open();
+        var through = MapMgr.instance.FloorMgr.FloorList[1];
+        ClickAt(-500, 151);
+        var x = Find("詳細情報", "textfield");
+        Click(x.center.x, x.center.y);
+        StandIn.Type(new string('\b', 12));
+        StandIn.Step();
+        foreach (char key in "-550")
+        {
+            StandIn.Type(key.ToString());
+            StandIn.Step();
+        }
+        Assert.Equal(new Vector3(-550, 150, 0), through.getPosition());
+
+        // 0.1 a pixel: 50 pixels to the right add 5.
+        StandIn.SetMouseButton(1, true);
+        StandIn.Step();
+        StandIn.SetMouse(x.center.x + 50, x.center.y);
+        StandIn.Step();
+        StandIn.SetMouseButton(1, false);
+        StandIn.Step();
+        Assert.Equal(-545, through.getPosition().x, 2);
+    }
+
+    [Fact]
     public void DeleteRemovesTheFloorClickedOn()
     {
         var editor = Open();
@@ -525,6 +552,21 @@ public class MapEditorTests
         MapMgr.instance.changeStage(map, "Area");
         StandIn.Step();
         Assert.Equal(before, Describe());
+    }
+
+    [Fact]
+    public void TheStartingMapSavedInAnotherFolderLoadsBackWithItsSheet()
+    {
+        Open();
+        var before = Describe();
+        var path = Path.Combine(Path.GetTempPath(), "MapEditorTests", Guid.NewGuid().ToString("N"), "data", "Map", "Other", "Copy.xml");
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        SaveAs(path);
+        MapMgr.instance.changeStage("Entrance", "SecondScene");
+        StandIn.Step();
+        LoadFrom(path);
+        Assert.Equal(before, Describe());
+        Assert.All(MapMgr.instance.TileMgr.getTileList(), tile => Assert.Equal(64, tile.Texture.Width));
     }
 
     // ---- the rules ----

@@ -340,11 +340,10 @@ namespace MelbeFen.Map
 			RawData.Node sprite_list_node = new RawData.Node("SpriteList");
 			foreach (var info in mTileSpriteInfo)
 			{
-				string filename = info.Path;
-				filename = filename.Replace("\\", "/");
-				string path_pre = System.IO.Path.GetDirectoryName(base_path).Replace("\\", "/") + "/";
-				filename = filename.Replace(path_pre, "");
-				filename = filename.Replace("//", "/");
+				// The sheet's path relative to the saved file's folder, whatever folder either was given from:
+				// "../Entrance/bg.png" for a map saved in data/Map/Other of a sheet in data/Map/Entrance.
+				string filename = Uri.UnescapeDataString(new Uri(System.IO.Path.GetFullPath(base_path))
+					.MakeRelativeUri(new Uri(System.IO.Path.GetFullPath(info.Path))).ToString());
 
 				RawData.Node sprite_node = sprite_list_node.addChild("Sprite");
 				sprite_node.addChild<string>("Path", filename);
@@ -357,8 +356,8 @@ namespace MelbeFen.Map
 		public void loadSpriteList(RawData data, string base_path)
 		{
 			this.mTileSpriteInfo.Clear();
-			// The path is rebuilt relative to base_path's directory, mirroring the prefix
-			// stripping in saveSpriteList.
+			// The path is rebuilt from base_path's directory, which saveSpriteList wrote it relative
+			// to.
 			string path_pre = System.IO.Path.GetDirectoryName(base_path).Replace("\\", "/") + "/";
 			foreach (RawData.Node list_node in data.getNode())
 			{

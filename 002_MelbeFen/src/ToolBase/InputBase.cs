@@ -15,7 +15,7 @@ namespace MelbeFen.ToolBase
 		protected T					mPreValue;
 		protected Rect				mRect;
 
-		private bool				mIsSet			= false;
+		protected bool				mIsSet			= false;
 		private bool				mIsDrag			= false;
 		private T					mDragBaseValue;
 		private float				mDragStartX		= 0.0f;
@@ -138,11 +138,10 @@ namespace MelbeFen.ToolBase
 	//--------------------------------------------------
 		public bool update( ref T value, Rect rect )
 		{
-			// The outside value is put in only when it differs from the box, so text being typed
-			// stays; an emptied box gets it back once the mouse leaves the window.
-			if ( !mIsSet || !EqualityComparer<T>.Default.Equals( value, mValue ) || ( isEmpty() && !isFocus() ) ) {
-				setValue( value );
-			}
+			// The outside value is put in on every call; while the window has the mouse the boxes
+			// keep the text being typed (see FloatInputBox.setValue), and once it leaves they show
+			// the value.
+			setValue( value );
 
 			bool change = update( rect );
 			if ( change ) { value = mValue; }
@@ -200,12 +199,6 @@ namespace MelbeFen.ToolBase
 		{
 			mMaxLength		= max_length;
 			mDragRate		= drag_rate;
-		}
-
-
-		protected override bool isEmpty()
-		{
-			return (mValueStr == "");
 		}
 
 
@@ -298,7 +291,11 @@ namespace MelbeFen.ToolBase
 	//--------------------------------------------------
 		public override void setValue( string value )
 		{
-			base.setValue( value ?? "" );
+			// The text is the value, so it is left alone while the window has the mouse, as the
+			// number boxes leave their text; the first value is always taken.
+			if ( !mIsSet || !isFocus() ) {
+				base.setValue( value ?? "" );
+			}
 		}
 	};
 

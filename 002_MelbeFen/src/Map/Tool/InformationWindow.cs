@@ -26,8 +26,29 @@ namespace MelbeFen.Map.Tool
             // reads mWind[wi].
             for (int i = 0;i < 4;++i)
             {
-                mWind[i] = new WindInput();
+                mWind[i] = new WindInput(this);
             }
+
+            // 入力箱の所属ウィンドウ（フォーカス判定とドラッグ位置の計算に使う）
+            mFloorRootPosition.ParentWindow = this;
+            mFloorTipPosition.ParentWindow = this;
+            mPosition.ParentWindow = this;
+            mRotate.ParentWindow = this;
+            mScale.ParentWindow = this;
+            mOrder.ParentWindow = this;
+            mScroll.ParentWindow = this;
+            mCenter.ParentWindow = this;
+            mColor.ParentWindow = this;
+            mAreaPosition.ParentWindow = this;
+            mAreaScale.ParentWindow = this;
+            mStartPosId.ParentWindow = this;
+            mDollCreateName.ParentWindow = this;
+            mDollCreateOffset.ParentWindow = this;
+            mFileName.ParentWindow = this;
+            mChannel.ParentWindow = this;
+            mVolume.ParentWindow = this;
+            mTargetMap.ParentWindow = this;
+            mTargetArea.ParentWindow = this;
         }
 
         void Update()
@@ -863,6 +884,20 @@ namespace MelbeFen.Map.Tool
 
             // 回転_速度
             public FloatInputBox RotateAnimSpeed = new FloatInputBox(5, 0.1f);
+
+            public WindInput(ToolWindow parent)
+            {
+                OffsetRate.ParentWindow = parent;
+                OffsetRestore.ParentWindow = parent;
+                OffsetFriction.ParentWindow = parent;
+                OffsetRandom.ParentWindow = parent;
+                OffsetAnimSpeed.ParentWindow = parent;
+                RotateRate.ParentWindow = parent;
+                RotateRestore.ParentWindow = parent;
+                RotateFriction.ParentWindow = parent;
+                RotateRandom.ParentWindow = parent;
+                RotateAnimSpeed.ParentWindow = parent;
+            }
         };
         /// <summary>
         /// Each slot is null until Start fills it.
