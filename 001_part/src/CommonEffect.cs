@@ -21,7 +21,7 @@ class CommonEffect : MeshObject
 		}
 
 		// Additive blending, so the effect only brightens what is behind it.
-		ShaderType = MelbeFen.Graphics.ShaderMgr.ShaderTypeId.add;
+		ShaderType = MelbeFen.Graphics.ShaderMgr.ShaderTypeId.Add;
 
 	}
 
@@ -33,7 +33,7 @@ class CommonEffect : MeshObject
 		DrawIndex++;
 
 		// もし枚数を超えた場合はエフェクト削除
-		if( Texture.Count < DrawIndex )
+		if( Texture == null || Texture.Count < DrawIndex )
 		{
 			Destroy( gameObject );
 		}

@@ -245,7 +245,7 @@ class FootBat : EnemyBase
                         // 血のエフェクト
                         ParticleSystem.EmitBloodEffect ( new ParticleSystem.FluidArg ()
                         {
-                            Position = getPartPos ( searchPartIndex ( "Head" ) )
+                            Position = Chara.getPartPos ( Chara.searchPartIndex ( "Head" ) )
                             ,
                             EmitAngleDiff = 40.0f
                             ,

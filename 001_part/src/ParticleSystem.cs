@@ -183,7 +183,8 @@ public class ParticleSystem
 					child_arg.EmitAngle = 90.0f;
 					child_arg.EmitAngleDiff = 90.0f;
 
-					EmitBloodEffect(child_arg);
+					child_arg.Color = fluid_arg.Color;
+					EmitFluidEffect(child_arg);
 				}
 			}
 		};

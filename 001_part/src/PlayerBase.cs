@@ -190,7 +190,7 @@ public class PlayerBase : DollBase
 				case "HandL2":
 				case "HandL3":
 					// Only these parts get additive shading and a damage mask.
-					part.ShaderType = ShaderMgr.ShaderTypeId.ADD;
+					part.ShaderType = ShaderMgr.ShaderTypeId.Add;
 					// マスク用テクスチャを生成
 					mHurtTexture.Add(prepareSubTexture_(part));
 					break;
@@ -207,6 +207,14 @@ public class PlayerBase : DollBase
 		if(mPlayerUI)
 		{
 			Destroy(mPlayerUI.gameObject);
+		}
+		foreach(var hurt in mHurtTexture)
+		{
+			if(hurt != null)
+			{
+				Destroy(hurt.PartSubTetxture);
+				Destroy(hurt.PartRenderTexture);
+			}
 		}
 
 		base.OnDestroy();

@@ -44,6 +44,14 @@ public class EnemyTests
         Assert.True(ryoko.IsBinded);
         var hp = ryoko.HP;
         Assert.True(GameScene.StepUntil(() => ryoko.HP < hp, 60));
+        // The bite loops from a random key, and she is put on the same key each time.
+        int apart = 0;
+        for (int i = 0; i < 80 && apart < 2 && wolf.CurrentMotionName == "Bite"; i++)
+        {
+            StandIn.Step();
+            apart = wolf.KeyFrameIndex == ryoko.KeyFrameIndex ? 0 : apart + 1;
+        }
+        Assert.True(apart < 2);
         Assert.Empty(StandIn.Errors);
     }
 }

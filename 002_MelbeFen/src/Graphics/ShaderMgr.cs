@@ -16,7 +16,7 @@ namespace MelbeFen.Graphics
 
 			Unknown,
 			Num,
-			ADD = DeformTextureAdd, Add = DeformTextureAdd, add = DeformTextureAdd, Default = DeformTexture
+			Add = DeformTextureAdd, Default = DeformTexture
 		}
 
 		//------------------------------------------------
