@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using MelbeFen.Doll;
 using UnityEngine;
 using Xunit;
 
@@ -32,5 +35,32 @@ public class DollBaseTests
         doll.HP = 0;
         Assert.True(doll.IsDead);
         Assert.Empty(StandIn.Errors);
+    }
+
+    [Fact]
+    public void ADollFromThePerFileFormatFindsNoPartByNameWithoutThrowing()
+    {
+        GameScene.Start();
+        var root = Path.Combine(Path.GetTempPath(), "DollBaseTests-" + Guid.NewGuid().ToString("N"));
+        var dir = Path.Combine(root, "data", "Doll", "Old");
+        Directory.CreateDirectory(dir);
+        // No chara.dat: chrbase.dat makes one part (size, parts number 1, end), chrpart.dat sets nothing.
+        System.IO.File.WriteAllBytes(Path.Combine(dir, "chrbase.dat"), new byte[] { 0, 3, 0, 1, 255 });
+        System.IO.File.WriteAllBytes(Path.Combine(dir, "chrpart.dat"), new byte[] { 0, 1, 255 });
+        System.IO.File.WriteAllText(Path.Combine(dir, "image.dat"), "");
+        System.IO.File.WriteAllText(Path.Combine(dir, "motion.dat"), "");
+        var doll = new GameObject("Old").AddComponent<DollObject>();
+        try
+        {
+            Environment.CurrentDirectory = root;
+            doll.loadDoll("Old");
+        }
+        finally
+        {
+            Environment.CurrentDirectory = Repo.Root;
+            Directory.Delete(root, true);
+        }
+        Assert.Equal(1, doll.getPartsNum());
+        Assert.Null(doll.tryGetPart("Head"));
     }
 }

@@ -134,6 +134,18 @@ public class DollEditorTests : IDisposable
         return Path.Combine(to, "chara.dat");
     }
 
+    // The same copy with Stand0 as its template (Base.tmot, a copy of Stand0); returns its chara.dat.
+    string CopyRyokoWithTemplate(string root)
+    {
+        var chara = CopyRyoko(root);
+        var dir = Path.GetDirectoryName(chara);
+        System.IO.File.WriteAllText(Path.Combine(dir, "Base.tmot"),
+            System.IO.File.ReadAllText(Path.Combine(dir, "Motion", "Stand0.mot")).Replace("\"Stand0\"", "\"Base\""));
+        System.IO.File.WriteAllText(chara,
+            System.IO.File.ReadAllText(chara).Replace("<MotionList>", "<MotionList>\n    <TemplateData Value=\"Base.tmot\" Type=\"String\" />"));
+        return chara;
+    }
+
     static void Answer(string loadPath, string savePath)
     {
         Framework.OpenLoadFileDialog = filter => loadPath == null ? new List<string>() : new List<string> { loadPath };
@@ -348,12 +360,7 @@ public class DollEditorTests : IDisposable
     public void ApplyingTheTemplateCopiesItsKeyOntoThePartAndItsChildren()
     {
         // Her doll with Stand0 as its template, loaded through the open dialog.
-        var chara = CopyRyoko(mTemp);
-        var dir = Path.GetDirectoryName(chara);
-        System.IO.File.WriteAllText(Path.Combine(dir, "Base.tmot"),
-            System.IO.File.ReadAllText(Path.Combine(dir, "Motion", "Stand0.mot")).Replace("\"Stand0\"", "\"Base\""));
-        System.IO.File.WriteAllText(chara,
-            System.IO.File.ReadAllText(chara).Replace("<MotionList>", "<MotionList>\n    <TemplateData Value=\"Base.tmot\" Type=\"String\" />"));
+        var chara = CopyRyokoWithTemplate(mTemp);
         var ryoko = Open();
         Answer(chara, null);
         Button(Main, "読込");
@@ -377,6 +384,50 @@ public class DollEditorTests : IDisposable
         }
         Assert.Equal(-14, motion.getAngle(6, 2));
         Assert.Equal(bodyTop, motion.getOffset(1, 2));
+    }
+
+    [Fact]
+    public void ADollWithATemplateSavesAPartAddedPastTheTemplate()
+    {
+        var chara = CopyRyokoWithTemplate(mTemp);
+        var ryoko = Open();
+        Answer(chara, chara);
+        Button(Main, "読込");
+        Button(PartsList, "追加");
+        Assert.Equal(9, ryoko.getPartsNum());
+        ryoko.getMotionData(0).setAngle(25, 8, 1);
+
+        Button(Main, "保存");
+        Button(Main, "読込");
+        Assert.Empty(StandIn.Errors);
+        Assert.Equal(9, ryoko.getPartsNum());
+        Assert.Equal(25, ryoko.getMotionData(0).getAngle(8, 1));
+    }
+
+    [Fact]
+    public void APartOnTemplateKey0UnderAPartOnTemplateKey1KeepsItsPoseThroughSaveAndLoad()
+    {
+        var chara = CopyRyokoWithTemplate(mTemp);
+        var ryoko = Open();
+        Answer(chara, chara);
+        Button(Main, "読込");
+        PlayStand0Once();
+        Assert.True(GameScene.StepUntil(() => Editor.EditKeyFrame == 2, 60));
+        // HandL1 (and the parts under it) set to template key 0, then BodyTop2 above it put on template key 1.
+        Click(Near(PartsList, "textfield", "HandL1", -2));
+        Enter(Near(Main, "label", "Template", 1), "0");
+        Button(Main, "テンプレート適用");
+        Click(Near(PartsList, "textfield", "BodyTop2", -2));
+        Enter(Near(Main, "label", "Template", 1), "1");
+        var motion = ryoko.getMotionData(0);
+        Assert.Equal(1, motion.getTemplateIndex(2, 2));
+        Assert.Equal(ryoko.getTemplateData().getAngle(5, 0), motion.getAngle(5, 2));
+        var before = Describe(ryoko);
+
+        Button(Main, "保存");
+        Button(Main, "読込");
+        Assert.Equal(ryoko.getTemplateData().getAngle(5, 0), ryoko.getMotionData(0).getAngle(5, 2));
+        Assert.Equal(before, Describe(ryoko));
     }
 
     [Fact]

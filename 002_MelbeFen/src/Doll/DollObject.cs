@@ -1344,6 +1344,8 @@ public class DollObject : CommonObject {
     /// <param name="name"></param>
     /// <returns></returns>
     public Parts tryGetPart(string name) {
+        if(mPartsDictionary == null) { return null; }
+
         Parts p = null;
         if(mPartsDictionary.TryGetValue(name, out p)) {
             return p;

@@ -678,7 +678,8 @@ namespace MelbeFen.Doll.Motion
 
                     PartData def_value = null;
                     //テンプレート値の読み込み
-                    if (template_data != null)
+                    // Parts beyond the template's count keep the plain defaults, as on load.
+                    if (template_data != null && current_parts < template_data.getPartsNum())
                     {
                         var num = template_data.getKeyLength();
                         // The same template index wrap as on load, so saved differences are
@@ -698,10 +699,9 @@ namespace MelbeFen.Doll.Motion
                     saveRawPartData_(ref part_node, "Frip", data.Frip, def_value != null ? def_value.Frip : Vector2.one);
                     saveRawPartData_(ref part_node, "IsRagDoll", data.IsRagDoll, def_value != null ? def_value.IsRagDoll : false);
 
-                    // A part equal to its base writes nothing and is dropped; on load it is then
-                    // filled from its parent's template index, which differs from its own only
-                    // when its own index was nonzero.
-                    if ( part_node.getChildNum() > 0)
+                    // A part equal to its base writes nothing. With a template it is still
+                    // listed, or load would fill it from its parent's template index.
+                    if ( part_node.getChildNum() > 0 || template_data != null)
                     {
                         part_data_table.addChild(part_node);
                     }

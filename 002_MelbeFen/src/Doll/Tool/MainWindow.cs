@@ -187,8 +187,12 @@ namespace MelbeFen.Doll.Tool
 						DollEditor.instance.IsRepeat = isRepeat;
 						guiPos.x += 96.0f;
 
-						mMotionInput.KeyFrame.setValue(DollEditor.instance.EditKeyFrame);
-						mMotionInput.KeyFrame.update(addGUIRect_(guiPos, new Vector2(32.0f, 20.0f)));
+						int keyFrame = DollEditor.instance.EditKeyFrame;
+						if (mMotionInput.KeyFrame.update(ref keyFrame, addGUIRect_(guiPos, new Vector2(32.0f, 20.0f))) && 0 <= keyFrame && keyFrame < motion.getKeyLength())
+						{
+							// The doll plays its motion on from that key.
+							dollObject.changeMotion(dollObject.MotionIndex, keyFrame, 0.0f, true);
+						}
 						guiPos.x += 36.0f;
 
 						int step = motion.getStep(DollEditor.instance.EditKeyFrame);
