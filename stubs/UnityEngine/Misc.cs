@@ -81,6 +81,23 @@ namespace UnityEngine
             return null;
         }
 
+        // The engine's built-in assets: only the Arial font.
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            if (path != "Arial.ttf" || !typeof(T).IsAssignableFrom(typeof(Font)))
+            {
+                return null;
+            }
+            if (!sCache.TryGetValue(path, out var font))
+            {
+                var material = new Material(Shader.Find("Font")) { name = "Font Material" };
+                material.mainTexture = new Texture2D(256, 256);
+                font = new Font { name = "Arial", material = material };
+                sCache[path] = font;
+            }
+            return (T)font;
+        }
+
         static Object Read(string file, string extension)
         {
             string name = Path.GetFileNameWithoutExtension(file);

@@ -179,9 +179,17 @@ namespace UnityEngine
         }
     }
 
+    // A font whose material holds its glyph texture.
+    public class Font : Object
+    {
+        public Material material { get; set; }
+    }
+
     [RequireComponent(typeof(MeshRenderer))]
     public class TextMesh : Component
     {
+        public Font font { get; set; }
+
         public string text { get; set; } = "";
 
         public int fontSize { get; set; }

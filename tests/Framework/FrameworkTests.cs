@@ -1,5 +1,8 @@
+using System;
+using System.Linq;
 using MelbeFen;
 using MelbeFen.Graphics;
+using MelbeFen.Graphics.Primitive;
 using MelbeFen.Map;
 using MelbeFen.Sound;
 using UnityEngine;
@@ -11,6 +14,7 @@ public class FrameworkTests
     static void StartFramework()
     {
         StandIn.Reset();
+        Environment.CurrentDirectory = Repo.Root;
         new GameObject("Root").AddComponent<Framework>();
     }
 
@@ -64,5 +68,42 @@ public class FrameworkTests
         Assert.True(Mathf.Abs(shaken.x) <= 10 && Mathf.Abs(shaken.y) <= 10);
         StandIn.Step(30);
         Assert.Equal(Vector3.zero, Framework.Camera.transform.position);
+    }
+
+    [Fact]
+    public void TheFaderReportsTheEndFrameOnceForEachFade()
+    {
+        StartFramework();
+        Fader.instance.requestFade(1.0f, 3);
+        Assert.True(GameScene.StepUntil(() => Fader.instance.IsEndFrame, 10));
+        StandIn.Step();
+        Assert.False(Fader.instance.IsEndFrame);
+
+        Fader.instance.requestFade(0.0f, 3);
+        StandIn.Step();
+        Assert.False(Fader.instance.IsEndFrame);
+        Assert.True(GameScene.StepUntil(() => Fader.instance.IsEndFrame, 10));
+        Assert.Equal(0, Fader.instance.Alpha);
+    }
+
+    [Fact]
+    public void AnAreasNameIsDrawnAsTextInTheTextMaterialWithAFont()
+    {
+        StartFramework();
+        // The drawers are static: text objects of an earlier test's scene are let go first.
+        PrimitiveDrawer.Clear();
+        PrimitiveDrawer.Draw();
+        var area = new GameObject("DollCreateArea").AddComponent<MelbeFen.Map.DollCreateArea>();
+        area.CreateDollName = "Hopper";
+        area.IsDebugDraw = true;
+        StandIn.Step();
+
+        var text = StandIn.Objects.Select(o => o.GetComponent<TextMesh>()).Single(t => t);
+        Assert.Equal("Hopper", text.text);
+        Assert.True(text.font);
+        var material = text.GetComponent<MeshRenderer>().material;
+        Assert.Equal("GUI/Text Shader", material.shader.name);
+        Assert.Equal(text.font.material.mainTexture, material.mainTexture);
+        Assert.Equal(Color.red, material.color);
     }
 }

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using MelbeFen.File;
 using MelbeFen.ToolBase;
 using UnityEngine;
 using Xunit;
@@ -53,5 +55,39 @@ public class ToolBaseTests
         StandIn.Type("x");
         StandIn.Step();
         Assert.Equal(75, host.Value);
+    }
+
+    class NamedWindow : ToolWindow
+    {
+        public string Name;
+
+        public override string getName()
+        {
+            return Name;
+        }
+    }
+
+    [Fact]
+    public void AWindowFindsItsPositionAfterAnotherWindowsRecord()
+    {
+        StandIn.Reset();
+        var first = new GameObject("First").AddComponent<NamedWindow>();
+        first.Name = "First";
+        // x is stored as 00 01 41 00: read as keys, those bytes name a window "A".
+        first.setWindowPos(new Vector2(82.1765f, 200));
+        var second = new GameObject("A").AddComponent<NamedWindow>();
+        second.Name = "A";
+        second.setWindowPos(new Vector2(300.5f, 40));
+        var data = new BinaryData();
+        first.saveWindowInfo(ref data);
+        second.saveWindowInfo(ref data);
+        data.commit();
+        var path = Path.GetTempFileName();
+        data.saveFile(path);
+
+        second.setWindowPos(Vector2.zero);
+        second.loadWindowInfo(path);
+        File.Delete(path);
+        Assert.Equal(new Vector2(300.5f, 40), second.getWindowPos());
     }
 }

@@ -105,7 +105,8 @@ namespace MelbeFen.File
             }
             /// <summary>
             /// Vectors and Color are split into Value..Value4 attributes. Any other type is written
-            /// with ToString, so float text depends on the current culture.
+            /// with ToString, so float text depends on the current culture. A null value writes no
+            /// Value attribute and loads back as null.
             /// </summary>
             private XmlElement addElement_(ref XmlElement parent_elem, ref XmlDocument doc, string name, object value)
             {
@@ -142,7 +143,7 @@ namespace MelbeFen.File
                         addAttribute_(ref ret, ref doc, "Value3", val.b);
                         addAttribute_(ref ret, ref doc, "Value4", val.a);
                     }
-                    else
+                    else if (value != null)
                     {
                         addAttribute_(ref ret, ref doc, "Value", value);
                     }
@@ -263,6 +264,8 @@ namespace MelbeFen.File
         /// </summary>
         private void loadNode_(ref RawData.Node parent, XmlNode node)
         {
+            // Comments, text and other non-element nodes carry no data and are skipped.
+            if (node.NodeType != XmlNodeType.Element) return;
             Node new_node = new Node(node.Name);
             string value = null;
             string value2 = null;
@@ -380,8 +383,7 @@ namespace MelbeFen.File
                 parent.addChild(new_node);
             }
 
-            // Child XML nodes of any kind, including text and comments, become child nodes here; a
-            // text node becomes a node named "#text". Recurses once per depth level.
+            // Child elements become child nodes here. Recurses once per depth level.
             foreach (XmlNode child in node.ChildNodes)
             {
                 loadNode_(ref new_node, child);

@@ -62,6 +62,7 @@ namespace MelbeFen.Graphics
 			mDrawColor.a = Alpha;
 
 			Alpha += AlphaDiff;
+			IsEndFrame = false;
 			bool is_end = false;
 			if (AlphaDiff < 0f)
 			{
@@ -79,8 +80,8 @@ namespace MelbeFen.Graphics
 
 			if (is_end)
 			{
-				// Sets IsEndFrame on the (EndMargin+1)th finishing frame. Nothing here ever sets
-				// it back to false.
+				// Sets IsEndFrame on the (EndMargin+1)th finishing frame only; every other frame
+				// clears it.
 				if(EndMargin == mEndMarginCount++) IsEndFrame = is_end;
 			}
 		}

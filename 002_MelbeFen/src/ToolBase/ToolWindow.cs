@@ -159,7 +159,7 @@ namespace MelbeFen.ToolBase
 			bool new_loaded		= false;
 			Vector2 win_pos		= new Vector2();
 			BinaryData data		= new BinaryData( path );
-			// A record runs from cName through to cEnd; keys are read only for the record whose
+			// A record runs from cName through to cEnd; keys are applied only for the record whose
 			// name matches this window, and the first match wins.
 			while ( !data.IsEOF ) {
 				DataKind dataKind = (DataKind)data.readUnSigned1byte();
@@ -179,16 +179,17 @@ namespace MelbeFen.ToolBase
 					}
 				}; break;
 				case DataKind.cPosX: {
+					// The 4-byte value is read for every record, so records that do not match
+					// keep the stream aligned.
+					float x = data.readUnSigned4byte() / 1000.0f;
 					if ( new_loaded ) {
-						// Keys from records that do not match are skipped without reading their
-						// 4-byte value, so the stream only stays aligned if those records hold no
-						// position keys.
-						win_pos.x = data.readUnSigned4byte() / 1000.0f;
+						win_pos.x = x;
 					}
 				}; break;
 				case DataKind.cPosY: {
+					float y = data.readUnSigned4byte() / 1000.0f;
 					if ( new_loaded ) {
-						win_pos.y = data.readUnSigned4byte() / 1000.0f;
+						win_pos.y = y;
 					}
 				}; break;
 				}

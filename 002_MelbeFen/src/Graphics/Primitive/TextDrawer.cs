@@ -49,6 +49,10 @@ namespace MelbeFen.Graphics.Primitive
 			obj.hideFlags = HideFlags.HideInHierarchy;
 			var	text = obj.AddComponent<TextMesh>();
 			var mesh = obj.GetComponent<MeshRenderer>();
+			// The text material draws the font's glyph texture, tinted in setPrimitive_.
+			text.font = Resources.GetBuiltinResource<Font>( "Arial.ttf" );
+			mesh.material = mMaterial;
+			mesh.material.mainTexture = text.font.material.mainTexture;
 
 			mPrimitive.Add( obj );
 		}
