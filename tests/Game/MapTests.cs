@@ -140,6 +140,39 @@ public class MapTests
     }
 
     [Fact]
+    public void AChildTileSwaysByItsOwnWindOnce()
+    {
+        GameScene.StartAlone();
+        var child = MapMgr.instance.TileMgr.getTileList()[1];
+        child.IsApplyLocalWind = true;
+        child.WindInfo[0].RotateRate = 1;
+        child.WindInfo[0].add(new Vector2(0, 0.01f), new Vector2(1, 0));
+        for (int i = 0; i < 5; i++)
+        {
+            StandIn.Step();
+            var drawn = child.transform.rotation * new Vector3(1, 0, 0);
+            Assert.Equal(15 + child.WindInfo[0].Rotate, System.Math.Atan2(drawn.y, drawn.x) * 180 / System.Math.PI, 2);
+            Assert.Equal(15, child.Angle, 2);
+        }
+    }
+
+    [Fact]
+    public void RootEndsOnACycleAboveTheTile()
+    {
+        GameScene.StartAlone();
+        var tiles = MapMgr.instance.TileMgr.getTileList();
+        // Tile 1's parent is tile 0; tiles 0 and 2 are made each other's parent.
+        tiles[0].Parent = tiles[2];
+        tiles[2].Parent = tiles[0];
+        var root = System.Threading.Tasks.Task.Run(() => tiles[1].Root);
+        Assert.True(root.Wait(5000));
+        Assert.Same(tiles[2], root.Result);
+        Assert.Null(tiles[2].Parent);
+        Assert.Same(tiles[2], tiles[0].Parent);
+        StandIn.Step();
+    }
+
+    [Fact]
     public void TheCameraStaysInsideTheScrollLimit()
     {
         var ryoko = GameScene.StartAlone();
@@ -166,6 +199,26 @@ public class MapTests
         Assert.True(WalkUntil(KeyCode.LeftArrow, () => bgm.IsInside, 30));
         Assert.True(WalkUntil(KeyCode.LeftArrow, () => !bgm.IsInside, 30));
         StandIn.Step();
+        Assert.False(source.isPlaying);
+    }
+
+    [Fact]
+    public void AnotherBodyLeavingTheAreaLeavesHerInside()
+    {
+        GameScene.StartWith("Hopper");
+        var bgm = MapMgr.instance.AreaObjMgr.AreaList.OfType<BgmChangeArea>().Single();
+        bgm.IsWaitAway = true;
+        var source = BgmMgr.instance.getAudioSource();
+        Assert.True(WalkUntil(KeyCode.RightArrow, () => bgm.IsInside, 30));
+        var hopper = GameScene.Enemy("Hopper");
+        GameScene.Place(hopper, -150);
+        StandIn.Step(2);
+        GameScene.Place(hopper, 900);
+        StandIn.Step(2);
+        Assert.True(bgm.IsInside);
+        GameScene.Hold(1, KeyCode.X);
+        StandIn.Step(10);
+        Assert.True(bgm.IsInside);
         Assert.False(source.isPlaying);
     }
 

@@ -18,8 +18,7 @@ namespace MelbeFen.Map
         public bool IsOnce { get; set; }
         public bool IsWaitAway { get; set; }
         /// <summary>
-        /// Updated by the trigger callbacks; only the main player's body sets it. Any object
-        /// leaving clears it.
+        /// Updated by the trigger callbacks; only the main player's bodies set it and clear it.
         /// </summary>
         public bool IsInside { get; private set; }
         public bool IsAlreadyHit { get; private set; }
@@ -69,7 +68,15 @@ namespace MelbeFen.Map
 
             TriggerExitCallback = (col) =>
                 {
-                    IsInside = false;
+                    // As on entering, only a body whose Parent is the main player's object counts.
+                    CollisionRigidBody body = col.gameObject.GetComponent<CollisionRigidBody>();
+                    if(body != false && Framework.MainPlayer != false)
+                    {
+                        if(Framework.MainPlayer.gameObject == body.Parent)
+                        {
+                            IsInside = false;
+                        }
+                    }
                     return CallbackResult.Through;
                 };
         }

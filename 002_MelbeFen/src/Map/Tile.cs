@@ -235,19 +235,20 @@ namespace MelbeFen.Map {
 				if( parent == null ) {
 					return this;
 				}
-				// This walks up the parent chain. If the walk comes back to this tile, the chain
-				// is a cycle. The cycle is broken by clearing this tile's parent, and the tile
-				// then treats itself as the root.
+				// This walks up the parent chain. If the walk comes back to this tile or to a tile
+				// it has passed, the chain is a cycle. The cycle is broken by clearing the parent
+				// of the tile it came back to, and that tile then becomes the root.
+				var passed	= new System.Collections.Generic.HashSet<Tile>{ this };
 				do {
 					var current	= parent;
 					parent		= parent.Parent;
 					if( parent == null ) {
 						return current;
 					}
-				}while( parent != this );
+				}while( passed.Add( parent ) );
 				Debug.Logger.AddLog( "Tile", "親子関係の循環を検知したため回避します" );
-				Parent = null;
-				return this;
+				parent.Parent = null;
+				return parent;
 			}
 		}
 
@@ -330,7 +331,7 @@ namespace MelbeFen.Map {
 				var px		= mParent.Position.x + Math.lengthdir_x( mParentDistance, angle + mParentDir );
 				var py		= mParent.Position.y + Math.lengthdir_y( mParentDistance, angle + mParentDir );
 				this.Position = new Vector3( px, py, Position.z );
-				Angle = mParentAngle + angle + mWindRotate;
+				Angle = mParentAngle + angle;
 			}
 
 			if( Texture != null ) {

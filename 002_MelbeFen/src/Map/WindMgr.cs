@@ -61,9 +61,9 @@ namespace MelbeFen.Map
 					Vector2 dir = new Vector2(x, y) - new Vector2(16, 16);
 					float distance = dir.magnitude;
 					float power = Mathf.Max(0, 1f - distance / 16f);
-					// Outward unit vector biased by 0.5. At the center pixel distance is 0, so
-					// this gives NaN there.
-					dir = (dir / distance) + new Vector2(0.5f, 0.5f);
+					// Outward unit vector encoded as dir*0.5+0.5; the center pixel has no direction
+					// and encodes a zero vector.
+					dir = (distance > 0 ? dir / distance : Vector2.zero) * 0.5f + new Vector2(0.5f, 0.5f);
 
 					mEmissionCircleWind.SetPixel(x, y, new Color(dir.x, dir.y, 0, power));
 				}
