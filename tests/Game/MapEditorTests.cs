@@ -646,4 +646,40 @@ public class MapEditorTests
         Assert.Same(tiles[3], tiles[4].Parent);
         Near(copyAt, tiles[4].Position);
     }
+
+    [Fact]
+    public void TheStartPositionFlipCheckboxLiesBelowTheIdField()
+    {
+        Open();
+        Press("マップエディタ", "toggle \"エリア\"");
+        PlaceArea<StartPosLocatorArea>("スタート位置", -300, -150);
+        // The Id row is its label and its box to the right; the checkbox takes the row below.
+        var id = Find("詳細情報", "label \"Id\"");
+        Assert.True(Find("詳細情報", "toggle \"Frip\"").yMin >= id.yMax);
+    }
+
+    [Fact]
+    public void ASpriteListWithAFractionalCentreLoadsBackUnderACommaDecimalCulture()
+    {
+        Open();
+        var dir = TempMap();
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        try
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            var saved = new TileMgr();
+            saved.addSprite(new TileMgr.TileSpriteInfo(Path.Combine(dir, "t.png"), 2, new Vector2(16.5f, 8.25f)));
+            saved.saveSpriteList(Path.Combine(dir, "FirstScene.sprlist"));
+            var loaded = new TileMgr();
+            loaded.loadSpriteList(Path.Combine(dir, "FirstScene.sprlist"));
+            var info = Assert.Single(loaded.getTileSpriteInfo());
+            Assert.Equal(Path.Combine(dir, "t.png"), info.Path);
+            Assert.Equal(2, info.Num);
+            Assert.Equal(new Vector2(16.5f, 8.25f), info.Texture.Center);
+        }
+        finally
+        {
+            System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+        }
+    }
 }

@@ -90,6 +90,10 @@ namespace MelbeFen.Map {
 			if (adjustPoint(ref pos2)) {
 				Debug.AddLog("MapEditor", "点が近いので補正しました");
 			}
+			// Both ends may have snapped onto the same point.
+			if (0 == (pos2 - pos).sqrMagnitude) {
+				return;
+			}
 			// 床オブジェクトを生成してパラメータを放り込む
 			UnityEngine.GameObject obj = new UnityEngine.GameObject("Floor");
 			obj.transform.position  = pos; 

@@ -184,7 +184,10 @@ namespace MelbeFen.Map
 				this.deleteTile(tile);
 			}
 
-			mTileSpriteInfo.Remove(info);
+			if (0 <= index)
+			{
+				mTileSpriteInfo.RemoveAt(index);
+			}
 		}
 
 		public void clearSpriteCache()
@@ -233,12 +236,11 @@ namespace MelbeFen.Map
 					foreach (var info in mTileSpriteInfo)
 					{
 						string line = "";
-						// Line format is num,centerX,centerY,relativePath. Numbers use the current
-						// culture's ToString, so a comma decimal separator would add fields and
-						// break parsing.
+						// Line format is num,centerX,centerY,relativePath. Numbers are written in the
+						// invariant culture, so a comma decimal separator can't add fields.
 						line += info.Num.ToString() + ",";
-						line += info.Texture.Center.x.ToString() + ",";
-						line += info.Texture.Center.y.ToString() + ",";
+						line += info.Texture.Center.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
+						line += info.Texture.Center.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",";
 						string filename = info.Path;
 						// Separators are normalized so the directory prefix of the list file can
 						// be stripped, leaving a path relative to that file; loadSpriteList
@@ -280,7 +282,7 @@ namespace MelbeFen.Map
 							// cut at it.
 							string[] arg = line.Split(',');
 							int num = int.Parse(arg[0]);
-							Vector2 center = new Vector2(float.Parse(arg[1]), float.Parse(arg[2]));
+							Vector2 center = new Vector2(float.Parse(arg[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(arg[2], System.Globalization.CultureInfo.InvariantCulture));
 							// Example: list file "maps/a/sprites.txt" with field "img/t.png" gives
 							// "maps/a/img/t.png".
 							string filename = System.IO.Path.GetDirectoryName(path).Replace("\\", "/") + "/" + arg[3];

@@ -780,9 +780,8 @@ namespace MelbeFen.Map.Tool
                             addGUIRect_(pos, new Vector2(48, 20)),
                             "Id",
                             "StartPosId");
+                    pos.y += 24;
 
-                    // The checkbox sits at the same pos as the Id box, because pos.y is not
-                    // advanced between them.
                     mAreaGUIItemSyncer.itemCheckbox_(
                             addGUIRect_(pos, new Vector2(48, 20)),
                             "Frip",
