@@ -35,6 +35,28 @@ public class CombatRuleTests
         Assert.Equal(90, wolf.HP);
     }
 
+    // A box given its shape again keeps the size given after it once the old collider is gone: brought 48 beside the
+    // wolf's hit circle, 64 wide, it reaches it.
+    [Fact]
+    public void AnAttackBoxShapedAgainKeepsTheSizeGivenAfter()
+    {
+        GameScene.StartWith("Wolf");
+        var wolf = GameScene.Enemy("Wolf");
+        var obj = new GameObject("Attack");
+        obj.transform.position = wolf.MainCollision.transform.position + new Vector3(300, 0);
+        var col = obj.AddComponent<GameAttackCollision>();
+        col.Team = (int)DollBase.TeamId.Player;
+        col.Shape = ShapeId.Rect;
+        col.Shape = ShapeId.Rect;
+        col.Size = new Vector2(64, 64);
+        col.Damage = 10;
+        StandIn.Step(2);
+
+        obj.transform.position = wolf.MainCollision.transform.position + new Vector3(48, 0);
+        StandIn.Step(2);
+        Assert.Equal(90, wolf.HP);
+    }
+
     [Fact]
     public void AKillingHitStopsHPAtZero()
     {

@@ -365,11 +365,11 @@ namespace MelbeFen.Collision
 						//床についた
 						if (MoveHorizon + ExtMoveHorizon != 0)
 						{
-							State = StateKind.Normal;
+							State = StateKind.GroundMove;
 						}
 						else
 						{
-							State = StateKind.GroundMove;
+							State = StateKind.Normal;
 						}
 					}
 					break;

@@ -105,13 +105,13 @@ namespace MelbeFen.Collision
 					switch (_Shape)
 					{
 						case ShapeId.Rect:
-							Destroy(GetComponent<BoxCollider2D>());
+							Destroy((BoxCollider2D)mCollider);
 							break;
 						case ShapeId.Capsule:
-							Destroy(GetComponent<CapsuleCollider2D>());
+							Destroy((CapsuleCollider2D)mCollider);
 							break;
 						case ShapeId.Circle:
-							Destroy(GetComponent<CircleCollider2D>());
+							Destroy((CircleCollider2D)mCollider);
 							break;
 					}
 
@@ -163,16 +163,17 @@ namespace MelbeFen.Collision
 		private void applySize_()
 		{
 			// Does nothing until a shape is set; Circle uses only Size.x as radius.
+			// The current collider, not GetComponent, which can still return one pending destroy.
 			switch (Shape)
 			{
 				case ShapeId.Rect:
-					GetComponent<BoxCollider2D>().size = Size;
+					((BoxCollider2D)mCollider).size = Size;
 					break;
 				case ShapeId.Capsule:
-					GetComponent<CapsuleCollider2D>().size = Size;
+					((CapsuleCollider2D)mCollider).size = Size;
 					break;
 				case ShapeId.Circle:
-					GetComponent<CircleCollider2D>().radius = Size.x;
+					((CircleCollider2D)mCollider).radius = Size.x;
 					break;
 			}
 		}

@@ -44,10 +44,11 @@ namespace MelbeFen.Graphics.Particle
 		//------------------------------------------------
 		public void	init()
 		{
-			// This point object is created inactive and is never stored.
+			// This point object is created inactive under the particle, so it goes with it.
 			var	point	= new GameObject( "ParticlePoint" );
 			point.hideFlags	= HideFlags.HideInHierarchy;
 			point.transform.position	= this.transform.position;
+			point.transform.parent	= this.transform;
 			point.SetActive( false );	// 全てのコンポーネントの機能を無しに
 		}
 
