@@ -132,8 +132,15 @@ namespace MelbeFen.File
         {
             var writer = new BinaryWriter(new FileStream(path, FileMode.Create, FileAccess.Write));
 
-            writer.Write(Data);
-            writer.Close();
+            // Closed even when Write throws, so the file is not left open and locked.
+            try
+            {
+                writer.Write(Data);
+            }
+            finally
+            {
+                writer.Close();
+            }
         }
     }
 }
