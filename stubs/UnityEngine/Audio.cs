@@ -124,7 +124,7 @@ namespace UnityEngine.Networking
         public AudioClip audioClip { get; internal set; }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         internal string Url;
 
@@ -143,6 +143,11 @@ namespace UnityEngine.Networking
             }
             isDone = true;
             return new UnityWebRequestAsyncOperation();
+        }
+
+        // Nothing native is held, so there is nothing to release.
+        public void Dispose()
+        {
         }
 
         static string LocalPath(string url)

@@ -161,7 +161,8 @@ namespace MelbeFen.Map
 		{
 			Vector2 near_uv = getTexcoord_(pos);
 			Vector2 uv = new Vector2(near_uv.x * mRenderTexture.width, near_uv.y * mRenderTexture.height);
-			Color col = mWindValue.GetPixel((int)uv.x, (int)uv.y);
+			// Points off screen take the wind at the nearest edge.
+			Color col = mWindValue.GetPixel(Mathf.Clamp((int)uv.x, 0, mWindValue.width - 1), Mathf.Clamp((int)uv.y, 0, mWindValue.height - 1));
 			// Example: r=1, g=0.5, a=0.5 gives (1,0)*0.5 = (0.5,0). The result is only as current
 			// as the last update.
 			return (new Vector2(col.r, col.g) - new Vector2(0.5f, 0.5f)) * 2f * col.a;

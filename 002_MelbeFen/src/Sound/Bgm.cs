@@ -55,6 +55,7 @@ namespace MelbeFen.Sound
 				MelbeFen.Debug.Logger.AddLog( "Bgm", "Done. " + url );
 
 				mAudioClip = ( ( DownloadHandlerAudioClip )request.downloadHandler ).audioClip;
+				request.Dispose();
 			}
 			else {
 				MelbeFen.Debug.Logger.AddLog( "Bgm", "Load From Resources" );

@@ -53,6 +53,7 @@ namespace MelbeFen.Sound
 				Logger.AddLog( "Sound", "Done. " + url );
 
 				mAudioClip = ( ( DownloadHandlerAudioClip )request.downloadHandler ).audioClip;
+				request.Dispose();
 			}
 			else {
 				Logger.AddLog( "Sound", "Load From Resources" );
