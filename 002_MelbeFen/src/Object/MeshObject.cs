@@ -30,11 +30,12 @@ namespace MelbeFen.Object
         // なので、おなじテクスチャであることを知らせる必要がある
         private ShaderMgr.ShaderTypeId _ShaderType = ShaderMgr.ShaderTypeId.Unknown;
         /// <summary>
-        /// Each assignment of a known shader type makes a new Material, so this object no longer
-        /// shares one with others using the same texture. Unknown leaves the material as it is.
+        /// Each assignment of a known shader type makes a new Material in place of the one it
+        /// destroys, so this object no longer shares one with others using the same texture.
+        /// Unknown leaves the material as it is.
         /// Offsets are marked dirty because the new material starts without them.
         /// </summary>
-        public ShaderMgr.ShaderTypeId ShaderType { get => _ShaderType; set { _ShaderType = value; if (MeshRenderer != null && _ShaderType != ShaderMgr.ShaderTypeId.Unknown) { MeshRenderer.material = new Material(ShaderMgr.GetShader(_ShaderType)); this.mIsTextureDirty = true; } } }
+        public ShaderMgr.ShaderTypeId ShaderType { get => _ShaderType; set { _ShaderType = value; if (MeshRenderer != null && _ShaderType != ShaderMgr.ShaderTypeId.Unknown) { Destroy(MeshRenderer.material); MeshRenderer.material = new Material(ShaderMgr.GetShader(_ShaderType)); this.mIsTextureDirty = true; } } }
 
         // 頂点 XYのみ
         protected Vector2 VtxOffsetLT { get; set; } = new Vector2(0, 0);
