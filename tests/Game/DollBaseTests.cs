@@ -63,4 +63,24 @@ public class DollBaseTests
         Assert.Equal(1, doll.getPartsNum());
         Assert.Null(doll.tryGetPart("Head"));
     }
+
+    [Fact]
+    public void AChildBesideItsParentIsMovedByTheParentsCornersOnItsSide()
+    {
+        var ryoko = GameScene.StartAlone();
+        var motion = ryoko.getMotionData();
+        // HandL2 hangs under HandL1, whose right corners are doubled.
+        ryoko.getPart(6).IsApplyParentScale = true;
+        foreach (var x in new[] { 10, -10 })
+        {
+            for (int k = 0; k < motion.getKeyLength(); k++)
+            {
+                motion.setScaleRT(new Vector2(2, 2), 5, k);
+                motion.setScaleRB(new Vector2(2, 2), 5, k);
+                motion.setOffset(new Vector2(x, 0), 6, k);
+            }
+            StandIn.Step(40);
+            Assert.Equal(new Vector2(x > 0 ? 20 : -10, 0), ryoko.getPart(6).Offset.ValueView);
+        }
+    }
 }
