@@ -309,7 +309,7 @@ class Hopper : EnemyBase
                                 col.Parent = gameObject;
                                 col.IsAutoVector = true;
                                 col.IsAutoMotion = false;
-                                col.Shape = ShapeId.BOX;
+                                col.Shape = ShapeId.Rect;
                                 col.Size = new Vector2(64, 0);
                                 col.Damage = 10f;
                                 col.Life = 1;
@@ -437,7 +437,7 @@ class Hopper : EnemyBase
                             col.Parent = gameObject;
                             col.IsAutoVector = true;
                             col.IsAutoMotion = false;
-                            col.Shape = ShapeId.BOX;
+                            col.Shape = ShapeId.Rect;
                             col.Size = new Vector2(16, 0);
                             col.Offset = new Vector2(Frip * -16, 0);
                             col.Damage = 2f;
@@ -472,8 +472,8 @@ class Hopper : EnemyBase
                                 // placed behind it.
                                 DollObject.BindArg arg = new DollObject.BindArg();
                                 arg.BindType = BindTypeId.Attach;
-                                arg.BindOrder = BindOrderId.BACK;
-                                arg.BindFrip = BindFripId.FOCUS;
+                                arg.BindOrder = BindOrderId.Below;
+                                arg.BindFrip = BindFripId.None;
                                 Parts p = db.tryGetPart("Head");
                                 arg.BindParts = p;
                                 // The target reacts, shakes the camera and plays a sound only when
@@ -489,12 +489,12 @@ class Hopper : EnemyBase
                                     // back-bind motion and draw order are used.
                                     if (Frip == db.Frip)
                                     {
-                                        BindOrder = BindOrderId.BACK;
+                                        BindOrder = BindOrderId.Below;
                                         db.changeMotion("Hopper_BindedHeadBack", 0, 0f, true);
                                     }
                                     else
                                     {
-                                        BindOrder = BindOrderId.FRONT;
+                                        BindOrder = BindOrderId.Above;
                                         db.changeMotion("Hopper_BindedHead", 0, 0f, true);
                                     }
 
@@ -556,7 +556,7 @@ class Hopper : EnemyBase
                             col.Team = (int)Team;
                             col.Parent = gameObject;
                             col.IsAutoVector = true;
-                            col.Shape = ShapeId.BOX;
+                            col.Shape = ShapeId.Rect;
                             col.Size = new Vector2(16, 0);
                             col.Offset = new Vector2(Frip * -16, 0);
                             col.Damage = 10f;

@@ -96,22 +96,22 @@ public class PlayerBase : DollBase
 
 	public bool IsPushJump
 	{
-		get { return mInput.isTrig(Keyboard.Key.Jump) || mInput.isTrig(Keyboard.Key.CLR); }
+		get { return mInput.isTrig(Keyboard.Key.Z) || mInput.isTrig(Keyboard.Key.Up); }
 	}
 
 	public bool IsPressJump
 	{
-		get { return mInput.isOn(Keyboard.Key.Jump) || mInput.isOn(Keyboard.Key.CLR); }
+		get { return mInput.isOn(Keyboard.Key.Z) || mInput.isOn(Keyboard.Key.Up); }
 	}
 
 	public bool IsPushFall
 	{
-		get { return mInput.isTrig(Keyboard.Key.Fall); }
+		get { return mInput.isTrig(Keyboard.Key.Down); }
 	}
 
 	public bool IsPressFall
 	{
-		get { return mInput.isOn(Keyboard.Key.Fall); }
+		get { return mInput.isOn(Keyboard.Key.Down); }
 	}
 
 	protected int DashInputCount { get; private set; }
@@ -854,7 +854,7 @@ public class PlayerBase : DollBase
 		// Holding B and the left mouse button sprays blood at the cursor.
 		if (Input.GetKey(KeyCode.B))
 		{
-			if(Mouse.IsPressMouse(Mouse.Button.LEFT))
+			if(Mouse.IsPressMouse(Mouse.Button.Left))
 			{
 				ParticleSystem.EmitBloodEffect(new ParticleSystem.FluidArg()
 				{
@@ -869,13 +869,13 @@ public class PlayerBase : DollBase
 		// of 30.
 		if (Input.GetKey(KeyCode.D))
 		{
-			if (Mouse.IsDrag(Mouse.Button.LEFT))
+			if (Mouse.IsDrag(Mouse.Button.Left))
 			{
 				var StartPos = Vector2.zero;
-				if (Mouse.GetDragStartPos(Mouse.Button.LEFT).IsValid)
+				if (Mouse.GetDragStartPos(Mouse.Button.Left).IsValid)
 				{
-					StartPos.x = Mouse.GetDragStartPos(Mouse.Button.LEFT).Value.x;
-					StartPos.y = Mouse.GetDragStartPos(Mouse.Button.LEFT).Value.y;
+					StartPos.x = Mouse.GetDragStartPos(Mouse.Button.Left).Value.x;
+					StartPos.y = Mouse.GetDragStartPos(Mouse.Button.Left).Value.y;
 				}
 				var speed = 0.1f * (Mouse.MousePosGameSpace - StartPos).magnitude;
 				var col = Color.white;
@@ -889,13 +889,13 @@ public class PlayerBase : DollBase
 				}
 				PrimitiveDrawer.AddLine(StartPos, Mouse.MousePosGameSpace, col);
 			}
-			if(Mouse.IsEndDrag(Mouse.Button.LEFT))
+			if(Mouse.IsEndDrag(Mouse.Button.Left))
 			{
 				var StartPos = Vector2.zero;
-				if(Mouse.GetDragStartPos(Mouse.Button.LEFT).IsValid)
+				if(Mouse.GetDragStartPos(Mouse.Button.Left).IsValid)
 				{
-					StartPos.x = Mouse.GetDragStartPos(Mouse.Button.LEFT).Value.x;
-					StartPos.y = Mouse.GetDragStartPos(Mouse.Button.LEFT).Value.y;
+					StartPos.x = Mouse.GetDragStartPos(Mouse.Button.Left).Value.x;
+					StartPos.y = Mouse.GetDragStartPos(Mouse.Button.Left).Value.y;
 				}
 				var arg = new DollBase.DamageArg();
 				arg.Position = StartPos;
@@ -1017,7 +1017,7 @@ public class PlayerBase : DollBase
 				DashInputCount++;
 			}
 			// Walk gives way to a dash request.
-			if(mInput.isOn(Keyboard.Key.Walk) && !IsDashRequest)
+			if(mInput.isOn(Keyboard.Key.C) && !IsDashRequest)
 			{
 				IsWalkRequest = true;
 			}
@@ -1037,7 +1037,7 @@ public class PlayerBase : DollBase
 		{
 			IsReserveNextAttack = false;
 		}
-		if(!IsDead && mInput.isTrig(Keyboard.Key.Attack))
+		if(!IsDead && mInput.isTrig(Keyboard.Key.X))
 		{
 			IsReserveNextAttack = true;
 		}

@@ -213,7 +213,7 @@ class Ryoko : PlayerBase
 		col.Team = (int)Team;
 		col.Parent = gameObject;
 		col.Vector = new Vector2( -Frip * vec.x, vec.y );
-		col.Shape = ShapeId.Box;
+		col.Shape = ShapeId.Rect;
 		col.Damage = damage;
 		col.Size = size;
 		// Life 1 keeps the hit box for a short time, and IsValid is cleared after the first hit,

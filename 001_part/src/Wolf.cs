@@ -85,7 +85,7 @@ class Wolf : EnemyBase
                         col.Parent = gameObject;
                         col.IsAutoVector = true;
                         col.IsAutoMotion = false;
-                        col.Shape = ShapeId.AABB;
+                        col.Shape = ShapeId.Rect;
                         col.Size = new Vector2(64.0f, 0.0f);
                         col.Damage = 2.0f;
                         // One frame of life with IsValid cleared on hit, so each bite event deals
@@ -303,7 +303,7 @@ class Wolf : EnemyBase
                         // Knockback and offset point toward the facing side, 48 across and 10 up,
                         // with the box 32 units ahead of the character point.
                         col.Vector = new Vector2(Frip * -48, 10.0f);
-                        col.Shape = ShapeId.AABB;
+                        col.Shape = ShapeId.Rect;
                         col.Size = new Vector2(32.0f, 0.0f);
                         col.Offset = new Vector2(Frip * -32, 0.0f);
                         col.Damage = 20.0f;
@@ -351,8 +351,8 @@ class Wolf : EnemyBase
                             {
                                 var arg = new DollBase.BindArg();
                                 arg.BindType = DollBase.BindTypeId.Catch;
-                                arg.BindOrder = DollBase.BindOrderId.Regular;
-                                arg.BindFrip = DollBase.BindFripId.Normal;
+                                arg.BindOrder = DollBase.BindOrderId.Above;
+                                arg.BindFrip = DollBase.BindFripId.Reverse;
                                 arg.BindParts = null;
                                 // The bite sequence starts only if the bind succeeds. The wolf and
                                 // the target both switch to paired bite motions from frame 0 so

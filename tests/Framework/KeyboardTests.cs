@@ -50,24 +50,4 @@ public class KeyboardTests
         Assert.True(keyboard.isTrig(Keyboard.Key.X));
         Assert.True(keyboard.isTrigAny());
     }
-
-    [Fact]
-    public void TheGamesKeyNamesReadTheirKeys()
-    {
-        StandIn.Reset();
-        var keyboard = new Keyboard();
-        StandIn.SetKey(KeyCode.Z, true);
-        StandIn.SetKey(KeyCode.UpArrow, true);
-        StandIn.SetKey(KeyCode.DownArrow, true);
-        StandIn.SetKey(KeyCode.C, true);
-        StandIn.SetKey(KeyCode.X, true);
-        StandIn.Step();
-        keyboard.update();
-        Assert.True(keyboard.isTrig(Keyboard.Key.Jump));
-        Assert.True(keyboard.isTrig(Keyboard.Key.CLR));
-        Assert.True(keyboard.isTrig(Keyboard.Key.Fall));
-        Assert.True(keyboard.isOn(Keyboard.Key.Walk));
-        Assert.True(keyboard.isTrig(Keyboard.Key.Attack));
-        Assert.False(keyboard.isOn(Keyboard.Key.Left));
-    }
 }

@@ -348,7 +348,6 @@ namespace MelbeFen.Collision
 		Circle = 1,					///< 円
 		Capsule = 2,					///< カプセル
 		Rect = 3,						///< 矩形
-		Box = Rect, BOX = Rect, AABB = Rect,
 
 	};
 }

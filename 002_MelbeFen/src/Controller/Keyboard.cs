@@ -17,8 +17,7 @@ namespace MelbeFen.Controller
             Z,
             X,
             C,
-            InputKeyNum,
-            Jump = Z, CLR = Up, Fall = Down, Walk = C, Attack = X
+            InputKeyNum
         }
 
         private enum KeyState

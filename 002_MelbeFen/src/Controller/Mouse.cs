@@ -234,7 +234,6 @@ namespace MelbeFen.Controller
 			Left = 0,					///< 左クリック
 			Right = 1,					///< 右クリック
 			Middle = 2,					///< 中クリック
-			LEFT = Left,
 		}
 		private static List<ClickPosInfo> mClickPosInfo = new List<ClickPosInfo>();
 

@@ -326,8 +326,7 @@ public class DollObject : CommonObject {
         /// <summary>
         /// 同じ向き
         /// </summary>
-        Same,
-        FOCUS = None, Normal = Reverse
+        Same
     }
     
     /// <summary>
@@ -345,8 +344,7 @@ public class DollObject : CommonObject {
         /// <summary>
         /// 同値
         /// </summary>
-        Same,
-        BACK = Below, FRONT = Above, Regular = Above
+        Same
     }
 
     /// <summary>
