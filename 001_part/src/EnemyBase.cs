@@ -84,7 +84,7 @@ public class EnemyBase : DollBase
                 ,    Order = new MinMaxFloat ( 10000.0f )
                 ,    Angle = new MinMaxFloat ( 0.0f, 360.0f )
                 ,   ShaderType = ShaderMgr.ShaderTypeId.Add
-                ,   ImageIndex = 3
+                ,   ImageIndex = ParticleSystem.Type_Ring
                 ,   Position = new MinMaxVector3 ( MainPosition )
 
                 ,   Life = new MinMaxFloat ( 7.0f )
@@ -97,7 +97,7 @@ public class EnemyBase : DollBase
 
             // The same args object is reused for the second burst, so Gravity, Scale, Order, Angle
             // and ShaderType carry over and only these fields change.
-            args.ImageIndex = 0;
+            args.ImageIndex = ParticleSystem.Type_Circle;
             // Scatters the ten particles within a 10x10 box centred on MainPosition.
             args.Position = new MinMaxVector3 ( MainPosition - new  Vector3 ( 5.0f, 5.0f ), MainPosition + new  Vector3 ( 5.0f, 5.0f ) );
             args.EmitSpeed = new MinMaxFloat ( -5.0f, 5.0f );

@@ -40,7 +40,7 @@ public class ParticleSystem
 			Gravity = new MinMaxFloat(0),
 			Order = new MinMaxFloat(10000.0f),
 			ShaderType = ShaderMgr.ShaderTypeId.Add,
-			ImageIndex = 3,
+			ImageIndex = Type_Ring,
 			Position = new MinMaxVector3(pos),
 			Scale = new MinMaxVector3(new Vector2(1.0f, 1.0f)),
 			Life = new MinMaxFloat(3.0f, 5.0f),
@@ -54,7 +54,7 @@ public class ParticleSystem
 		ParticleMgr.Emit(arg, 1);
 
 		// 粒子
-		arg.ImageIndex = 0;
+		arg.ImageIndex = Type_Circle;
 		// Sparks start anywhere in a 10x10 box centred on the hit point, from pos-(5,5) to
 		// pos+(5,5).
 		arg.Position = new MinMaxVector3(pos - new Vector3(5, 5), pos + new Vector3(5, 5));
@@ -77,7 +77,7 @@ public class ParticleSystem
 			Gravity = new MinMaxFloat(0),
 			Order = new MinMaxFloat(10000.0f),
 			ShaderType = ShaderMgr.ShaderTypeId.Add,
-			ImageIndex = 3,
+			ImageIndex = Type_Ring,
 			Position = new MinMaxVector3(pos),
 			Scale = new MinMaxVector3(new Vector2(1.0f, 1.0f)),
 			Life = new MinMaxFloat(3.0f, 5.0f),
@@ -89,7 +89,7 @@ public class ParticleSystem
 		ParticleMgr.Emit(arg, 1);
 
 		// 粒子
-		arg.ImageIndex = 0;
+		arg.ImageIndex = Type_Circle;
 		arg.Position = new MinMaxVector3(pos - new Vector3(5, 5), pos + new Vector3(5, 5));
 		arg.Scale = new MinMaxVector3(new Vector2(1.0f, 1.0f));
 		arg.EmitSpeed = new MinMaxFloat(-5.0f, 5.0f);
@@ -127,7 +127,7 @@ public class ParticleSystem
 			Gravity = new MinMaxFloat(-2.0f),
 			Order = new MinMaxFloat(10000.0f),
 			ShaderType = ShaderMgr.ShaderTypeId.Default,
-			ImageIndex = 1,
+			ImageIndex = Type_Fluid,
 			Position = new MinMaxVector3(fluid_arg.Position),
 		};
 		// The scale is drawn once and shared by the whole burst, centred on Scale. For example
@@ -155,8 +155,7 @@ public class ParticleSystem
 			// splashed drop cannot splash again.
 			self.HitGround = false;
 
-			float angle = MyMath.point_direction(Vector3.zero, floor.getVector());
-			self.Angle = angle;
+			self.Angle = MyMath.point_direction(Vector3.zero, floor.getVector());
 			// The drop flattens along the floor's direction: it becomes 10% wider and half as
 			// tall.
 			self.ScaleBase = new Vector3(self.ScaleBase.x * 1.1f, self.ScaleBase.y * 0.5f);
