@@ -84,23 +84,23 @@ class Hopper : EnemyBase
                         break;
                     }
                     Vector3 side = MelbeFen.Framework.MainPlayer.MainCharaPoint.Position - MainCharaPoint.Position;
-                    float dt = Mathf.Abs(side.x);
-                    if (dt < 640)
+                    float length = Mathf.Abs(side.x);
+                    if (length < 640)
                     {
                         // These rolls happen every frame while walking or standing, so within 100
                         // units a jump comes almost at once. Any of the later calls below may also
                         // run in the same frame.
-                        if (dt < 100 && Random.Range(0, 100) < 35)
+                        if (length < 100 && Random.Range(0, 100) < 35)
                         {
                             changeOtherMotion("Jump");
                         }
-                        if (dt < 400 && Random.Range(0, 100) < 5)
+                        if (length < 400 && Random.Range(0, 100) < 5)
                         {
                             changeOtherMotion("Tackle");
                         }
                         // A 96-unit dead zone: inside it the hopper stands still instead of
                         // shuffling back and forth over the player.
-                        if (96 < dt)
+                        if (96 < length)
                         {
                             if (side.x > 0)
                             {
@@ -447,9 +447,7 @@ class Hopper : EnemyBase
                                 DollBase db = receiver.Parent.GetComponent<DollBase>();
                                 if (db == null)
                                 {
-                                    {
-                                        MelbeFen.Debug.Logger.AddLog(DollName, "なんか変なのにあたった");
-                                    }
+                                    MelbeFen.Debug.Logger.AddLog(DollName, "なんか変なのにあたった");
                                     return;
                                 }
 

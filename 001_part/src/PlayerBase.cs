@@ -23,7 +23,7 @@ public class PlayerBase : DollBase
 
 	protected Keyboard mInput = new Keyboard();
 
-	private Vector3 _DebugDrugStartPos = Vector3.zero;
+	private Vector3 _DebugDragStartPos = Vector3.zero;
 
 	private PlayerUI mPlayerUI;
 
@@ -41,7 +41,7 @@ public class PlayerBase : DollBase
 	public class HurtTexture
 	{
 		public Parts TargetParts { get; set; }
-		public Texture2D PartSubTetxture { get; set; }
+		public Texture2D PartSubTexture { get; set; }
 		public RenderTexture PartRenderTexture { get; set; }
 	}
 
@@ -212,7 +212,7 @@ public class PlayerBase : DollBase
 		{
 			if(hurt != null)
 			{
-				Destroy(hurt.PartSubTetxture);
+				Destroy(hurt.PartSubTexture);
 				Destroy(hurt.PartRenderTexture);
 			}
 		}
@@ -810,11 +810,11 @@ public class PlayerBase : DollBase
 				if(0 < BloodSplash)
 				{
 					var partsIndex = searchPartIndex("Neck");
-					var bodetPos = getPartPos(partsIndex);
+					var neckPos = getPartPos(partsIndex);
 					if(30f < BloodSplash)
 					{
 						ParticleSystem.EmitBloodEffect(new ParticleSystem.FluidArg() {
-							Position = bodetPos,
+							Position = neckPos,
 							EmitAngle = 80f,
 							EmitAngleDiff = 5f,
 							EmitSpeed = 30f * BloodSplash / 100f,
@@ -831,7 +831,7 @@ public class PlayerBase : DollBase
 					{
 						ParticleSystem.EmitBloodEffect(new ParticleSystem.FluidArg()
 						{
-							Position = bodetPos,
+							Position = neckPos,
 							EmitAngle = 90f,
 							EmitAngleDiff = 90f,
 							EmitSpeed = 20f * BloodSplash / 100f,
@@ -1136,8 +1136,8 @@ public class PlayerBase : DollBase
 			PlayCommonLightDamageVoice();
 		}
 
-		var headDist = (Vector2)(arg.Position - getPartPos(HeadIndex));
-		var bodyDist = (Vector2)(arg.Position - getPartPos(BodyMidIndex));
+		var headDist = arg.Position - getPartPos(HeadIndex);
+		var bodyDist = arg.Position - getPartPos(BodyMidIndex);
 		var power = arg.Vector.magnitude;
 
 		// A killing hit always launches the body, unless it is bound.
@@ -1440,7 +1440,7 @@ public class PlayerBase : DollBase
 			return new HurtTexture {
 				TargetParts = part,
 				PartRenderTexture = rt,
-				PartSubTetxture = tex,
+				PartSubTexture = tex,
 			};
 		}
 		catch(Exception e)
@@ -1537,8 +1537,8 @@ public class PlayerBase : DollBase
 
 		// ReadPixels copies from the currently active RenderTexture, so it must run before active
 		// is reset. Apply then uploads the copied pixels into the texture the part draws with.
-		HurtInfo.PartSubTetxture.ReadPixels(new Rect(0f, 0f, HurtInfo.PartRenderTexture.width, HurtInfo.PartRenderTexture.height), 0, 0);
-		HurtInfo.PartSubTetxture.Apply();
+		HurtInfo.PartSubTexture.ReadPixels(new Rect(0f, 0f, HurtInfo.PartRenderTexture.width, HurtInfo.PartRenderTexture.height), 0, 0);
+		HurtInfo.PartSubTexture.Apply();
 		RenderTexture.active = null;
 	}
 }

@@ -242,30 +242,27 @@ class Ryoko : PlayerBase
 				if( doll )
 				{
 					Vector3 hitPoint = Vector3.zero;
-					Vector3 hitPointRandam = Vector3.zero;
+					Vector3 effectPos = Vector3.zero;
 
 					// ぶつかった場所から出すか判定する
-					bool IsImpactPoint = receiver.GetClosestPoint( ref hitPoint, obj.transform.position );
-
-					if( IsImpactPoint )
+					if( receiver.GetClosestPoint( ref hitPoint, obj.transform.position ) )
 					{
-						hitPointRandam = hitPoint;
+						effectPos = hitPoint;
 					}
 					else
 					{
-						hitPointRandam = obj.transform.position;
+						effectPos = obj.transform.position;
 					}
 
 					// ダメージエフェクト
-					ParticleSystem.EmitCommonPlayerHitEffect( hitPointRandam );
+					ParticleSystem.EmitCommonPlayerHitEffect( effectPos );
 
 					// 線みたいな奴
 					ParticleSystem.FluidArg arg = new ParticleSystem.FluidArg();
-					arg.Position = hitPointRandam;
+					arg.Position = effectPos;
 					// The streak particles spread ±90 degrees around the knockback direction,
 					// which is already mirrored by facing.
-					float angle = MelbeFen.Math.point_direction( Vector3.zero, col.Vector );
-					arg.EmitAngle = angle;
+					arg.EmitAngle = MelbeFen.Math.point_direction( Vector3.zero, col.Vector );
 					arg.EmitAngleDiff = 90;
 					arg.EmitSpeed = 8;
 					arg.EmitSpeedDiff = 5;
