@@ -2,12 +2,10 @@ using UnityEngine;
 
 using MelbeFen.Object;
 using MelbeFen.Collision;
-using MelbeFen.Animation;
 using MelbeFen.Sound;
 using MelbeFen.Graphics;
 using MelbeFen.Graphics.Primitive;
 using MelbeFen.Graphics.Particle;
-using MelbeFen.Effect;
 using static MelbeFen.Framework;
 using static MelbeFen.Math;
 using Debug = MelbeFen.Debug;

@@ -5,8 +5,6 @@ using MelbeFen.Collision;
 using MelbeFen.Graphics;
 using MelbeFen.Graphics.Primitive;
 using MelbeFen.Graphics.Particle;
-using MelbeFen.Effect;
-using MelbeFen.Animation;
 using Debug = MelbeFen.Debug;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using MelbeFen.Animation;
 using MelbeFen.Collision;
 using static MelbeFen.Framework;
 using Debug = MelbeFen.Debug;

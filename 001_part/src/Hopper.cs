@@ -1,7 +1,6 @@
 using MelbeFen;
 using MelbeFen.Collision;
 using MelbeFen.Doll;
-using MelbeFen.Motion;
 using System.Linq;
 using UnityEngine;
 using static MelbeFen.Doll.DollObject;
