@@ -7,7 +7,7 @@ namespace MelbeFen.Graphics
     /// <summary>
     /// A horizontal strip of num equal frames, chosen by index.
     /// </summary>
-    public class MultiTexture : MutiImageBase
+    public class MultiTexture : MultiImageBase
     {
         private System.Collections.Generic.List<Texture2D> mImages;
 

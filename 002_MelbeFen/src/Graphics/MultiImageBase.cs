@@ -8,7 +8,7 @@ namespace MelbeFen.Graphics
     /// are those of one frame. Center is the point of a frame, in pixels from its top-left corner,
     /// that sits on the object's position: (32, 32) in a 64x64 frame is the middle.
     /// </summary>
-    public abstract class MutiImageBase
+    public abstract class MultiImageBase
     {
         // 読込元のパス（テクスチャから作った時はnull）
         public string Path { get; protected set; }
