@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using MelbeFen.Object;
-using MelbeFen.Setting;
 
 namespace MelbeFen.Doll
 {

@@ -3,7 +3,6 @@ using MelbeFen.Collision;
 using MelbeFen.File;
 using MelbeFen.Graphics;
 using MelbeFen.Graphics.Primitive;
-using MelbeFen.Physics;
 using MelbeFen.Util;
 namespace MelbeFen.Map
 {

@@ -3,10 +3,7 @@ using UnityEngine;
 using UnityEditor;
 #endif
 using System;
-using MelbeFen.Resource;
 using MelbeFen.Sound;
-using MelbeFen.Import;
-using MelbeFen.Half;
 using MelbeFen.Util;
 using MelbeFen.Debug;
 using MelbeFen.Controller;

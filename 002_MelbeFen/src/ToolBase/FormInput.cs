@@ -1,5 +1,4 @@
 using UnityEngine;
-using MelbeFen.Half;
 
 namespace MelbeFen.ToolBase
 {

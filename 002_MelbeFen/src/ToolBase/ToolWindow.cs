@@ -1,6 +1,5 @@
 using UnityEngine;
 using MelbeFen.Util;
-using MelbeFen.Half;
 using MelbeFen.File;
 using MelbeFen.Controller;
 using MelbeFen.Debug;
