@@ -24,9 +24,9 @@ namespace MelbeFen.Collision
 		{
 			// Characters never collide with each other, whether or not they are in the through
 			// layer.
-			Physics2D.IgnoreLayerCollision(8, 8, true);	//キャラ/キャラ
-			Physics2D.IgnoreLayerCollision(9, 8, true);	//キャラ通り抜け/キャラ
-			Physics2D.IgnoreLayerCollision(9, 9, true);	//キャラ通り抜け/キャラ通り抜け
+			Physics2D.IgnoreLayerCollision((int)LayerId.Character, (int)LayerId.Character, true);	//キャラ/キャラ
+			Physics2D.IgnoreLayerCollision((int)LayerId.CharacterTrough, (int)LayerId.Character, true);	//キャラ通り抜け/キャラ
+			Physics2D.IgnoreLayerCollision((int)LayerId.CharacterTrough, (int)LayerId.CharacterTrough, true);	//キャラ通り抜け/キャラ通り抜け
 
 		}
 	}

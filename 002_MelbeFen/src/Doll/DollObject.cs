@@ -999,9 +999,9 @@ public class DollObject : CommonObject {
             }
         }
 
-        // All parts go to layer 8, the same layer the doll's own object is fixed to in Start.
+        // All parts go to the Character layer, the same layer the doll's own object is fixed to in Start.
         foreach(Parts parts in mProcessList) {
-            parts.gameObject.layer = 8;
+            parts.gameObject.layer = (int)Layer.LayerId.Character;
         }
     }
 
@@ -1464,7 +1464,7 @@ public class DollObject : CommonObject {
         MainCollision.TriggerExitCallback = col => TriggerExitCallback(col);
 
         // レイヤー固定
-        gameObject.layer = 8;
+        gameObject.layer = (int)Layer.LayerId.Character;
 
         DollOrder = 0;
         // The first free slot left by a destroyed doll is reused. Only when every slot is in use

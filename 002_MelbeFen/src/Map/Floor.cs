@@ -15,8 +15,7 @@ namespace MelbeFen.Map {
 		private const bool    cIsThroughDefault  = false;   // すり抜けるかどうかの初期値
 		/// <summary>
 		/// Binary fields are stored as signed 4-byte integers scaled by this value, so 1.23456
-		/// saves as 12345 and loads back as 1.2345; anything finer is truncated. The binary methods
-		/// write the literal 10000f rather than this constant.
+		/// saves as 12345 and loads back as 1.2345; anything finer is truncated.
 		/// </summary>
 		private const XYFloat cPrecision         = 10000f;  // 保存時の精度
 
@@ -81,19 +80,19 @@ namespace MelbeFen.Map {
 		public void loadData(File.BinaryData data) {
 			// 位置
 			UnityEngine.Vector3 pos = new UnityEngine.Vector3();
-			pos.x = (data.readSigned4byte() / 10000f);
-			pos.y = (data.readSigned4byte() / 10000f);
-			pos.z = (data.readSigned4byte() / 10000f);
+			pos.x = (data.readSigned4byte() / cPrecision);
+			pos.y = (data.readSigned4byte() / cPrecision);
+			pos.z = (data.readSigned4byte() / cPrecision);
 			// Snapping to existing floor endpoints joins segments that were saved a few units
 			// apart; floors already loaded earlier in the same file are the only snap targets.
 			MapMgr.instance.FloorMgr.adjustPoint(ref pos);
 			transform.position = pos;
 
 			// ベクター
-			XYFloat vx	= (data.readSigned4byte() / 10000f);
-			XYFloat vy	= (data.readSigned4byte() / 10000f);
-			XYFloat vz	= (data.readSigned4byte() / 10000f);
-			XYFloat size = (data.readSigned4byte() / 10000f);
+			XYFloat vx	= (data.readSigned4byte() / cPrecision);
+			XYFloat vy	= (data.readSigned4byte() / cPrecision);
+			XYFloat vz	= (data.readSigned4byte() / cPrecision);
+			XYFloat size = (data.readSigned4byte() / cPrecision);
 
 			// The stored direction is unit length and size is its length, so the end point is pos
 			// plus direction times size; e.g. (1,0,0) with size 5 ends 5 units to the right.
@@ -104,7 +103,7 @@ namespace MelbeFen.Map {
 			setVector(vec - pos);
 
 			// 摩擦係数
-			mFriction = (data.readSigned4byte() / 10000f);
+			mFriction = (data.readSigned4byte() / cPrecision);
 
 			// すり抜けるかどうか
 			IsThrough = (data.readUnSigned1byte() == 1);
@@ -116,18 +115,18 @@ namespace MelbeFen.Map {
 		public void saveData(ref File.BinaryData data) {
 			// 位置
 			UnityEngine.Vector3 pos = transform.position;
-			data.writeSigned4byte((int)(pos.x * 10000f));
-			data.writeSigned4byte((int)(pos.y * 10000f));
-			data.writeSigned4byte((int)(pos.z * 10000f));
+			data.writeSigned4byte((int)(pos.x * cPrecision));
+			data.writeSigned4byte((int)(pos.y * cPrecision));
+			data.writeSigned4byte((int)(pos.z * cPrecision));
 
 			// ベクター
-			data.writeSigned4byte((int)(getVector().x * 10000f));
-			data.writeSigned4byte((int)(getVector().y * 10000f));
-			data.writeSigned4byte((int)(getVector().z * 10000f));
-			data.writeSigned4byte((int)(mSize * 10000f));
+			data.writeSigned4byte((int)(getVector().x * cPrecision));
+			data.writeSigned4byte((int)(getVector().y * cPrecision));
+			data.writeSigned4byte((int)(getVector().z * cPrecision));
+			data.writeSigned4byte((int)(mSize * cPrecision));
 
 			// 摩擦係数
-			data.writeSigned4byte((int)(mFriction * 10000f));
+			data.writeSigned4byte((int)(mFriction * cPrecision));
 
 			// すり抜けるかどうか
 			data.writeUnSigned1byte(IsThrough ? 1 : 0);

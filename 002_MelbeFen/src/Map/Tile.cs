@@ -371,7 +371,7 @@ namespace MelbeFen.Map {
 
 				// The springs are stepped even when local wind is off. They then keep relaxing
 				// toward zero, but their output is only applied in the block below.
-				for( int id = 0; id < 4; id++ ) {
+				for( int id = 0; id < (int)CornerId.cNum; id++ ) {
 					WindInfo[id].updateOffset();
 					WindInfo[id].updateRotate();
 				}
