@@ -1471,16 +1471,16 @@ public class DollObject : CommonObject {
         // does the pool grow by one. The lock keeps two dolls starting together from taking the
         // same slot.
         lock(DollExistPool) {
-            var findIndex = false;
+            var hasFreeSlot = false;
             var freeIndex = 0;
-            foreach(var flag in DollExistPool) {
-                if(!flag) {
-                    findIndex = true;
+            foreach(var isUsed in DollExistPool) {
+                if(!isUsed) {
+                    hasFreeSlot = true;
                     break;
                 }
                 freeIndex++;
             }
-            if(!findIndex) {
+            if(!hasFreeSlot) {
                 DollExistPool.Add(true);
             }
             DollIndex = freeIndex;
@@ -1841,8 +1841,8 @@ public class DollObject : CommonObject {
                     var list = str.Split(',');
                     var count = int.Parse(list[0]);
                     var center = new Vector2(float.Parse(list[1]), float.Parse(list[2]));
-                    var path1 = "data/Doll/" + DollName + "/" + list[3];
-                    var texture = new MultiTexture(path1, count, center);
+                    var texturePath = "data/Doll/" + DollName + "/" + list[3];
+                    var texture = new MultiTexture(texturePath, count, center);
                     mTextureList.Add(texture);
                     // Images from image.dat are flagged true, so saveRawData keeps their full
                     // path.
@@ -2017,11 +2017,11 @@ public class DollObject : CommonObject {
             ) {
                 int i = 0;
                 while(!sr.EndOfStream) {
-                    var path1 = sr.ReadLine();
+                    var motionPath = sr.ReadLine();
                     var motion = new MotionData();
 
                     // Motions take their index from their line order in motion.dat.
-                    motion.load("data/Doll/" + DollName + "/" + path1, template_data);
+                    motion.load("data/Doll/" + DollName + "/" + motionPath, template_data);
                     mMotionList.Add(motion);
                     mMotionDictionary[motion.Name] = i;
                     i++;
@@ -2226,10 +2226,10 @@ public class DollObject : CommonObject {
                 // frames.
                 parts.DrawAngle.ValueDiff = (moveMot.getAngle(i, key) - parts.DrawAngle.Value) / step;
                 parts.Offset.ValueDiff = (moveMot.getOffset(i, key) - parts.Offset.Value) / step;
-                parts.ScaleLT.ValueDiff = ((Vector2)moveMot.getScaleLT(i, key) - parts.ScaleLT.Value) / step;
-                parts.ScaleRT.ValueDiff = ((Vector2)moveMot.getScaleRT(i, key) - parts.ScaleRT.Value) / step;
-                parts.ScaleLB.ValueDiff = ((Vector2)moveMot.getScaleLB(i, key) - parts.ScaleLB.Value) / step;
-                parts.ScaleRB.ValueDiff = ((Vector2)moveMot.getScaleRB(i, key) - parts.ScaleRB.Value) / step;
+                parts.ScaleLT.ValueDiff = (moveMot.getScaleLT(i, key) - parts.ScaleLT.Value) / step;
+                parts.ScaleRT.ValueDiff = (moveMot.getScaleRT(i, key) - parts.ScaleRT.Value) / step;
+                parts.ScaleLB.ValueDiff = (moveMot.getScaleLB(i, key) - parts.ScaleLB.Value) / step;
+                parts.ScaleRB.ValueDiff = (moveMot.getScaleRB(i, key) - parts.ScaleRB.Value) / step;
             }
 
             mChangeMotIdx = mot;

@@ -94,11 +94,11 @@ namespace MelbeFen.Doll
                 public Vector2 Speed = new Vector2(0.0f, 100.0f);
                 public Vector2 Position;
                 public void update(float angle) {
-                    Vector2 zero = new Vector2(0.0f, 1.0f);
+                    Vector2 up = new Vector2(0.0f, 1.0f);
                     Vector2 grav = new Vector2(0.0f, 0.0f);
                     float mat_rad = Math.FDeg2Rad * -angle;
-                    grav.x = zero.x * Mathf.Cos(mat_rad) - zero.y * Mathf.Sin(mat_rad);
-                    grav.y = zero.x * Mathf.Sin(mat_rad) - zero.y * Mathf.Cos(mat_rad);
+                    grav.x = up.x * Mathf.Cos(mat_rad) - up.y * Mathf.Sin(mat_rad);
+                    grav.y = up.x * Mathf.Sin(mat_rad) - up.y * Mathf.Cos(mat_rad);
                     Speed    += grav;
                     Position += Speed;
                 }
@@ -470,7 +470,7 @@ namespace MelbeFen.Doll
             }
 
             Scale = new Vector2(
-                    (float)(Root.Frip),
+                    Root.Frip,
                     Scale.y
                     );
         }

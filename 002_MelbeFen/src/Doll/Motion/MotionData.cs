@@ -105,13 +105,13 @@ namespace MelbeFen.Doll.Motion
                 switch (kind)
                 {
                     case PartKind.cPosx:
-                        d.Offset.x = (float)data.readSigned2byte();
+                        d.Offset.x = data.readSigned2byte();
                         break;
                     case PartKind.cPosy:
-                        d.Offset.y = (float)data.readSigned2byte();
+                        d.Offset.y = data.readSigned2byte();
                         break;
                     case PartKind.cAngle:
-                        d.Angle = (float)data.readSigned2byte();
+                        d.Angle = data.readSigned2byte();
                         break;
                     case PartKind.cOrder:
                         d.Order = data.readSigned2byte();
@@ -173,16 +173,16 @@ namespace MelbeFen.Doll.Motion
                         data.readSigned2byte();
                         break;
                     case PartKind.cRagDollDump:
-                        float dummy = (float)data.readUnSigned1byte() / 100;
+                        data.readUnSigned1byte();
                         break;
                     case PartKind.cRagDollFric:
-                        dummy = (float)data.readUnSigned1byte() / 100;
+                        data.readUnSigned1byte();
                         break;
                     case PartKind.cRagDollNormal:
-                        d.RagDollGravDir = (float)data.readSigned2byte();
+                        d.RagDollGravDir = data.readSigned2byte();
                         break;
                     case PartKind.cRagDollGrav:
-                        dummy = (float)data.readUnSigned2byte() / 100;
+                        data.readUnSigned2byte();
                         break;
                     case PartKind.cRagDollLen:
                         data.readUnSigned2byte();
@@ -265,8 +265,7 @@ namespace MelbeFen.Doll.Motion
             {
                 foreach ( var node in data.getNode() )
                 {
-                    string name = node.Name;
-                    switch (name)
+                    switch (node.Name)
                     {
                         case "Version":
                             Logger.AddLog("MotionData", "バージョン: " + node.getValue<string>());
@@ -327,8 +326,7 @@ namespace MelbeFen.Doll.Motion
 
                                 foreach ( var child2 in child.getChild() )
                                 {
-                                    string name2 = child2.Name;
-                                    switch ( name2)
+                                    switch (child2.Name)
                                     {
                                         case "Content":
                                             event_content = child2.getValue<string>();
@@ -348,8 +346,7 @@ namespace MelbeFen.Doll.Motion
                                 int current_key = -1;
                                 foreach (var child in node.getChild())
                                 {
-                                    string child_name = child.Name;
-                                    switch (child_name)
+                                    switch (child.Name)
                                     {
                                         case "Index":
                                             {
@@ -496,11 +493,11 @@ namespace MelbeFen.Doll.Motion
             if (template_data != null)
             {
                 int templ_index = 0;
-                foreach (var child3 in node.getChild())
+                foreach (var child in node.getChild())
                 {
-                    if (child3.Name == "TemplateIndex")
+                    if (child.Name == "TemplateIndex")
                     {
-                        templ_index = child3.getValue<int>();
+                        templ_index = child.getValue<int>();
                         break;
                     }
                 }
@@ -516,8 +513,7 @@ namespace MelbeFen.Doll.Motion
 
             foreach (var terminal in node.getChild())
             {
-                string terminal_name = terminal.Name;
-                switch (terminal_name)
+                switch (terminal.Name)
                 {
                     case "TemplateIndex":
                         value.TemplateIndex = terminal.getValue<int>();
@@ -742,8 +738,8 @@ namespace MelbeFen.Doll.Motion
             int current_base_key = 0;
             foreach (var v in mBaseData)
             {
-                var hoge = new PartData();
-                new_data.Add(hoge);
+                var partData = new PartData();
+                new_data.Add(partData);
 
                 if (template_data != null && parts_data_index < template_data.getPartsNum())
                 {
@@ -754,11 +750,11 @@ namespace MelbeFen.Doll.Motion
                     setPartDefualtValue_(parts_data_index, current_base_key);
 
                     //メッシュいんの時はScaleを１にしておく（初期設置で楽するため）
-                    hoge.ScaleLT = Vector2.one;
-                    hoge.ScaleRT = Vector2.one;
-                    hoge.ScaleLB = Vector2.one;
-                    hoge.ScaleRB = Vector2.one;
-                    hoge.Frip = Vector2.one;
+                    partData.ScaleLT = Vector2.one;
+                    partData.ScaleRT = Vector2.one;
+                    partData.ScaleLB = Vector2.one;
+                    partData.ScaleRB = Vector2.one;
+                    partData.Frip = Vector2.one;
                 }
 
                 ++current_base_key;

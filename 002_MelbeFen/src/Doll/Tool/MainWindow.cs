@@ -162,7 +162,7 @@ namespace MelbeFen.Doll.Tool
 					guiPos.x = guiStartPos.x;
 					if (DollEditor.instance.BindDollObject)
 					{
-						var rect = new Rect(addGUIRect_(guiPos, new Vector2(320.0f, 24.0f)));
+						var rect = addGUIRect_(guiPos, new Vector2(320.0f, 24.0f));
 						GUI.Label(rect, "Name : [" + DollEditor.instance.EditDollObject.DollName + "]");
 						guiPos.y += 16.0f;
 
@@ -227,14 +227,13 @@ namespace MelbeFen.Doll.Tool
 								GUI.DrawTexture(addGUIRect_(guiPos + new Vector2(256.0f * curRate, 0.0f), new Vector2(1.0f, barHeight)), mLineTexture);
 							}
 							float curStep = DollEditor.instance.EditDollObject.MotionStep;
-							float curRate2 = curStep / lastStep;
-							GUI.DrawTexture(addGUIRect_(guiPos + new Vector2(256.0f * curRate2, 0.0f), new Vector2(1.0f, barHeight)), mRedLineTexture);
+							float playRate = curStep / lastStep;
+							GUI.DrawTexture(addGUIRect_(guiPos + new Vector2(256.0f * playRate, 0.0f), new Vector2(1.0f, barHeight)), mRedLineTexture);
 						}
 
 						guiPos.y += 20.0f;
 					}
-					bool isValidPart = 0 < dollObject.getPartsNum();
-					if (isValidPart)
+					if (0 < dollObject.getPartsNum())
 					{
 						//編集中のパーツの設定
 						guiPos.x = guiStartPos.x;
@@ -322,8 +321,8 @@ namespace MelbeFen.Doll.Tool
 								}
 								if (isFrip)
 								{
-									var frip2 = new Vector2(settingX ? -1 : 1, settingY ? -1 : 1);
-									motion.setFrip(frip2, DollEditor.instance.EditPart, DollEditor.instance.EditKeyFrame);
+									var newFrip = new Vector2(settingX ? -1 : 1, settingY ? -1 : 1);
+									motion.setFrip(newFrip, DollEditor.instance.EditPart, DollEditor.instance.EditKeyFrame);
 								}
 							}
 

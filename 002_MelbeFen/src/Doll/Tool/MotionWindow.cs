@@ -68,16 +68,16 @@ namespace MelbeFen.Doll.Tool
 
 					//各モーションの名前を編集
 					string motionName = motionData.Name;
-					var options = mMotionInfoList[loop].Name;
+					var nameInput = mMotionInfoList[loop].Name;
 					if (motionData.Path == null)
 					{
-						options.IsEditable = true;
+						nameInput.IsEditable = true;
 					}
 					else
 					{
-						options.IsEditable = (motionData.Path.IndexOf("..") < 0);
+						nameInput.IsEditable = (motionData.Path.IndexOf("..") < 0);
 					}
-					if (addInputBox_(0, 160, ref guiPos, ref options, ref motionName))
+					if (addInputBox_(0, 160, ref guiPos, ref nameInput, ref motionName))
 					{
 						motionData.Name = motionName;
 					}

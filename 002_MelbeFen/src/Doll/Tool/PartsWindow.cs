@@ -81,8 +81,8 @@ namespace MelbeFen.Doll.Tool
 
 					//各部品の名前
 					string name = parts.name;
-					var options = mPartsInfoList[loop].Name;
-					if (addInputBox_(0, 96, ref guiPos, ref options, ref name))
+					var nameInput = mPartsInfoList[loop].Name;
+					if (addInputBox_(0, 96, ref guiPos, ref nameInput, ref name))
 					{
 						parts.name = name;
 						dollObject.updatePartsDictionary();
@@ -90,12 +90,12 @@ namespace MelbeFen.Doll.Tool
 
 					//現在の親パーツ
 					string parentName = parts.Parent != null ? parts.Parent.name : "";
-					var options2 = mPartsInfoList[loop].Parent;
-					if (addInputBox_(48, 80, ref guiPos, ref options2, ref parentName, "Parent"))
+					var parentInput = mPartsInfoList[loop].Parent;
+					if (addInputBox_(48, 80, ref guiPos, ref parentInput, ref parentName, "Parent"))
 					{
 						if (parentName == "")
 						{
-							if (options2.isFocus())
+							if (parentInput.isFocus())
 							{
 								parts.Parent = null;
 							}
@@ -113,8 +113,8 @@ namespace MelbeFen.Doll.Tool
 
 					//テクスチャのパス
 					string texturePath = parts.Texture != null ? parts.Texture.Path : "";
-					var options3 = mPartsInfoList[loop].TexturePath;
-					if (addInputBox_(48, 192, ref guiPos, ref options3, ref texturePath, "Tex") && options3.isFocus())
+					var texturePathInput = mPartsInfoList[loop].TexturePath;
+					if (addInputBox_(48, 192, ref guiPos, ref texturePathInput, ref texturePath, "Tex") && texturePathInput.isFocus())
 					{
 						var texture = dollObject.searchTexture(texturePath);
 						parts.Texture = texture;
@@ -126,16 +126,16 @@ namespace MelbeFen.Doll.Tool
 
 					//素体設定
 					bool isBaseDoll = parts.IsBaseDoll;
-					var options4 = mPartsInfoList[loop].IsBaseDoll;
-					if (addInputBox_(64, 64, ref guiPos, ref options4, ref isBaseDoll, "素体"))
+					var isBaseDollInput = mPartsInfoList[loop].IsBaseDoll;
+					if (addInputBox_(64, 64, ref guiPos, ref isBaseDollInput, ref isBaseDoll, "素体"))
 					{
 						parts.IsBaseDoll = isBaseDoll;
 					}
 
 					//親の拡縮情報
 					bool isApplyParentScale = parts.IsApplyParentScale;
-					var options5 = mPartsInfoList[loop].IsApplyParentScale;
-					if (addInputBox_(64, 64, ref guiPos, ref options5, ref isApplyParentScale, "スケール追従"))
+					var isApplyParentScaleInput = mPartsInfoList[loop].IsApplyParentScale;
+					if (addInputBox_(64, 64, ref guiPos, ref isApplyParentScaleInput, ref isApplyParentScale, "スケール追従"))
 					{
 						parts.IsApplyParentScale = isApplyParentScale;
 					}
