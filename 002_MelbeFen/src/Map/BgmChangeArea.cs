@@ -73,8 +73,6 @@ namespace MelbeFen.Map
 
         public override Param getParam(string param, Param set_val = null)
         {
-            Param res = new Param();
-
             switch (param)
             {
                 case "FileName":

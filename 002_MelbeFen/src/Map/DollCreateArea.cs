@@ -89,8 +89,6 @@ namespace MelbeFen.Map
 
         public override Param getParam(string param, Param set_val = null)
         {
-            Param res = new Param();
-
             switch (param)
             {
                 // Editor keys differ from the saved names: DollName and Offset, not CreateDollName

@@ -151,9 +151,9 @@ namespace MelbeFen.Map {
 					var vec = c.getValue<UnityEngine.Vector3>();
 					// In this format z carries the length, not a coordinate, so it is dropped from
 					// the direction before scaling.
-					var vec2 = new UnityEngine.Vector3(vec.x, vec.y, 0);
+					var dir = new UnityEngine.Vector3(vec.x, vec.y, 0);
 					var size = vec.z;
-					setVector(vec2 * size);
+					setVector(dir * size);
 				}
 					break;
 

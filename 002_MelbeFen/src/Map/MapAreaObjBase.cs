@@ -53,7 +53,7 @@ namespace MelbeFen.Map
             TriggerEnterCallback = (col) =>
                 {
                     CollisionRigidBody body = col.gameObject.GetComponent<CollisionRigidBody>();
-                    if(body != false && Framework.MainPlayer != false)
+                    if(body && Framework.MainPlayer)
                     {
                         // The colliding body counts only when its Parent is the main player's
                         // object.
@@ -69,7 +69,7 @@ namespace MelbeFen.Map
                 {
                     // As on entering, only a body whose Parent is the main player's object counts.
                     CollisionRigidBody body = col.gameObject.GetComponent<CollisionRigidBody>();
-                    if(body != false && Framework.MainPlayer != false)
+                    if(body && Framework.MainPlayer)
                     {
                         if(Framework.MainPlayer.gameObject == body.Parent)
                         {

@@ -207,8 +207,7 @@ namespace MelbeFen.Map {
 
 		//// マップエディター
 		public void OnMapEditor() {
-			UnityEngine.GameObject obj = null;
-			obj = new UnityEngine.GameObject("MapEditor");
+			UnityEngine.GameObject obj = new UnityEngine.GameObject("MapEditor");
 			Editor = obj.AddComponent<Tool.MapEditor>();
 		}
 
@@ -247,8 +246,7 @@ namespace MelbeFen.Map {
 			// fill them for this area.
 			AreaObjMgr.initialize();
 
-			int i;
-			for ( i = 0;i < StartPos.Length;++i) {
+			for ( int i = 0;i < StartPos.Length;++i) {
 				StartPos[i] = UnityEngine.Vector3.zero;
 				StartFrip[i] = false;
 			}

@@ -409,13 +409,13 @@ namespace MelbeFen.Map {
 			// The wind rotation is added only to the drawn rotation, not to Angle. This keeps it
 			// from building up from frame to frame.
 			transform.rotation	= Quaternion.AngleAxis( Angle + mWindRotate, RotateReversal * Vector3.forward );
-			var tmp				= CameraSetting.GetPosition();
+			var camera_pos		= CameraSetting.GetPosition();
 			// The scroll offset is the camera position times (1 - ScrollAmount). With an amount of
 			// 1 the offset is 0 and the tile moves with the world. With 0 it follows the camera.
 			// For example, a camera at x 100 with amount 0.5 gives an offset of 50, so the tile
 			// appears to move at half speed.
-			mScrollOffset.x = tmp.x * ( 1.0f - ScrollAmount.x );
-			mScrollOffset.y	= tmp.y * ( 1.0f - ScrollAmount.y );
+			mScrollOffset.x = camera_pos.x * ( 1.0f - ScrollAmount.x );
+			mScrollOffset.y	= camera_pos.y * ( 1.0f - ScrollAmount.y );
 			// The scroll offset is applied to the transform only. Position stays in map
 			// coordinates, so saving and parenting are not affected by the camera.
 			transform.position	= Position + mScrollOffset;
@@ -572,7 +572,6 @@ namespace MelbeFen.Map {
 		/// バイナリへのデータ書き込み
 		/// </summary>
 		public void saveData( ref File.BinaryData data ) {
-			var index = getSpriteIndex();
 			// The sprite index is written as an unsigned 2-byte value. It is looked up from the
 			// path hash, so loadImage or a load must have set that hash first.
 			data.writeUnSigned2byte( getSpriteIndex() );

@@ -65,12 +65,12 @@ namespace MelbeFen.Map
 		/// <summary>
 		/// Compares by reference and returns -1 when the tile is not in the list.
 		/// </summary>
-		public int getTileIndex(Tile taregt_tile)
+		public int getTileIndex(Tile target_tile)
 		{
 			int itr = 0;
 			foreach (Tile tile in this.getTileList())
 			{
-				if (taregt_tile == tile)
+				if (target_tile == tile)
 				{
 					return itr;
 				}

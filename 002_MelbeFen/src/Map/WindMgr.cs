@@ -105,7 +105,7 @@ namespace MelbeFen.Map
 			// Draws in camera pixel coordinates with y down, so the full camera view scales into
 			// the 256x256 target.
 			GL.LoadPixelMatrix(0, Framework.Camera.pixelWidth, Framework.Camera.pixelHeight, 0);
-			UnityEngine.Graphics.DrawTexture(new Rect(0, 0, Framework.Camera.pixelWidth, Framework.Camera.pixelHeight), mDefaultValue as Texture);
+			UnityEngine.Graphics.DrawTexture(new Rect(0, 0, Framework.Camera.pixelWidth, Framework.Camera.pixelHeight), mDefaultValue);
 			foreach (WindInfo info in mWindList)
 			{
 				Vector2 pos = Framework.Camera.WorldToScreenPoint(info.Pos);
@@ -159,8 +159,8 @@ namespace MelbeFen.Map
 
 		public Vector2 getWindVector(Vector3 pos)
 		{
-			Vector2 near_uv = getTexcoord_(pos);
-			Vector2 uv = new Vector2(near_uv.x * mRenderTexture.width, near_uv.y * mRenderTexture.height);
+			Vector2 screen_uv = getTexcoord_(pos);
+			Vector2 uv = new Vector2(screen_uv.x * mRenderTexture.width, screen_uv.y * mRenderTexture.height);
 			// Points off screen take the wind at the nearest edge.
 			Color col = mWindValue.GetPixel(Mathf.Clamp((int)uv.x, 0, mWindValue.width - 1), Mathf.Clamp((int)uv.y, 0, mWindValue.height - 1));
 			// Example: r=1, g=0.5, a=0.5 gives (1,0)*0.5 = (0.5,0). The result is only as current

@@ -204,14 +204,14 @@ namespace MelbeFen.Map.Tool
                 }
             }
 
-            bool tmpIsThrough = isThrough;
+            bool wasThrough = isThrough;
             isThrough = GUI.Toggle(
                     rect,
                     isThrough,
                     "下抜け床");
             // Floors are written only when the user actually toggles. This keeps a mixed selection
             // from being forced to one state on every GUI pass.
-            if (tmpIsThrough != isThrough)
+            if (wasThrough != isThrough)
             {
                 foreach (Floor floor in floors)
                 {
@@ -390,7 +390,6 @@ namespace MelbeFen.Map.Tool
             }
 
             // 風
-            MapMgr.instance.Editor.getSelectedTile();
             {
                 Rect rect;
 

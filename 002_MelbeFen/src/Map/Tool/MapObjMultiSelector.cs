@@ -230,7 +230,7 @@ namespace MelbeFen.Map.Tool
       {
         center += item.getPivot();
       }
-      center /= (float)list.Count;
+      center /= list.Count;
 
       return center;
     }
@@ -259,7 +259,7 @@ namespace MelbeFen.Map.Tool
     /// <summary>
     /// Destroys the previous clipboard's game objects first, so only one copy set exists at a time.
     /// </summary>
-    private void copyTile_(bool is_delete)
+    private void copyItem_(bool is_delete)
     {
       foreach (var copy_info in mCopyInfo)
       {
@@ -292,7 +292,7 @@ namespace MelbeFen.Map.Tool
         mCopyInfo.Add(new_copy_info);
       }
 
-      // ParentIndex is found in linked_items, whose order matches mCopyInfo, so pasteTile_ can
+      // ParentIndex is found in linked_items, whose order matches mCopyInfo, so pasteItem_ can
       // rebuild links by index. A parent outside the group gives -1.
       foreach (var copy_info in mCopyInfo)
       {
@@ -312,7 +312,7 @@ namespace MelbeFen.Map.Tool
       }
     }
 
-    private void pasteTile_()
+    private void pasteItem_()
     {
       var new_items = new List<MapObjectItem<Type>>();
       foreach (var copy_info in mCopyInfo)
@@ -357,15 +357,15 @@ namespace MelbeFen.Map.Tool
         {
           if (Input.GetKeyDown(KeyCode.X))
           {
-            copyTile_(true);
+            copyItem_(true);
           }
           if (Input.GetKeyDown(KeyCode.C))
           {
-            copyTile_(false);
+            copyItem_(false);
           }
           if (Input.GetKeyDown(KeyCode.V))
           {
-            pasteTile_();
+            pasteItem_();
           }
         }
 
@@ -395,7 +395,7 @@ namespace MelbeFen.Map.Tool
           mCtrlMode = CtrlMode.cMove;
 
           var do_control = false;
-          var is_ted_ctrl_mode = false;
+          var is_handle_ctrl_mode = false;
 
           if (isSelected_() && mSelectedItem.Count == 1)
           {
@@ -410,7 +410,7 @@ namespace MelbeFen.Map.Tool
             {
               mCtrlMode = CtrlMode.cRotate;
               do_control = true;
-              is_ted_ctrl_mode = true;
+              is_handle_ctrl_mode = true;
               RotateStartAngle = selected_item.getAngle();
             }
 
@@ -421,7 +421,7 @@ namespace MelbeFen.Map.Tool
             {
               mCtrlMode = CtrlMode.cScale;
               do_control = true;
-              is_ted_ctrl_mode = true;
+              is_handle_ctrl_mode = true;
             }
           }
 
@@ -433,7 +433,7 @@ namespace MelbeFen.Map.Tool
             if (mSelectIndex == select_index && item.isEditable())
             {
               // 制御モード中は制御したいので選択は操作しない
-              if (is_ted_ctrl_mode == false)
+              if (is_handle_ctrl_mode == false)
               {
                 if (mIsParentSelectMode)
                 {
@@ -621,10 +621,10 @@ namespace MelbeFen.Map.Tool
 
         if (mIsParentSelectMode)
         {
-          var cog_pos = (cursor_item == null) ? Mouse.Position : cursor_item.getPivot();
+          var parent_pos = (cursor_item == null) ? Mouse.Position : cursor_item.getPivot();
           foreach (var selected_item in mSelectedItem)
           {
-            PrimitiveDrawer.AddLine(selected_item.getPivot(), cog_pos, new Color(1.0f, 1.0f, 0.0f, 0.5f));
+            PrimitiveDrawer.AddLine(selected_item.getPivot(), parent_pos, new Color(1.0f, 1.0f, 0.0f, 0.5f));
           }
         }
 

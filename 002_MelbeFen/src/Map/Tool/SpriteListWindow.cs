@@ -35,8 +35,8 @@ namespace MelbeFen.Map.Tool
       var paths = Framework.OpenLoadFileDialog.Invoke("ImageData (*.spr;*.png)|*.spr;*.png");
       foreach (var path in paths)
       {
-        var texture = new TileMgr.TileSpriteInfo(path, 1, new Vector2(0, 0));
-        MapMgr.instance.TileMgr.addSprite(texture);
+        var info = new TileMgr.TileSpriteInfo(path, 1, new Vector2(0, 0));
+        MapMgr.instance.TileMgr.addSprite(info);
       }
     }
 
