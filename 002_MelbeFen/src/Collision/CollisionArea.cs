@@ -105,13 +105,13 @@ namespace MelbeFen.Collision
 					switch (_Shape)
 					{
 						case ShapeId.Rect:
-							Destroy((BoxCollider2D)mCollider);
+							Destroy(mCollider);
 							break;
 						case ShapeId.Capsule:
-							Destroy((CapsuleCollider2D)mCollider);
+							Destroy(mCollider);
 							break;
 						case ShapeId.Circle:
-							Destroy((CircleCollider2D)mCollider);
+							Destroy(mCollider);
 							break;
 					}
 

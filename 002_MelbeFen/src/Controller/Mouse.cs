@@ -188,8 +188,6 @@ namespace MelbeFen.Controller
 				// release.
 				mClickPosInfo[i].IsEndDrag = false;
 
-				int bi = i;
-
 				// Order matters: on the frame of a push, press also fires, so DragEndPos gets the
 				// same point and the drag vector starts at zero.
 				if (IsPushMouse((Button)i))
@@ -197,12 +195,12 @@ namespace MelbeFen.Controller
 					mClickPosInfo[i].push();
 				}
 
-				if (IsPressMouse((Button)bi))
+				if (IsPressMouse((Button)i))
 				{
 					mClickPosInfo[i].press();
 				}
 
-				if (IsReleaseMouse((Button)bi))
+				if (IsReleaseMouse((Button)i))
 				{
 					mClickPosInfo[i].release();
 				}

@@ -114,7 +114,7 @@ namespace MelbeFen.File
             byte[] byteStr = Encoding.UTF8.GetBytes(str);
             foreach(byte b in byteStr)
             {
-                writeUnSigned1byte((int)b);
+                writeUnSigned1byte(b);
             }
             writeUnSigned1byte(0);
         }

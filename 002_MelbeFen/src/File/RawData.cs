@@ -151,8 +151,7 @@ namespace MelbeFen.File
                     // The Type attribute is written after the Value attributes. loadNode_ relies
                     // on this order. Unlisted types get no Type attribute and load back with no
                     // value.
-                    string mvt = mValueType.ToString();
-                    switch (mvt)
+                    switch (mValueType.ToString())
                     {
                         case "UnityEngine.Color":
                             addAttribute_(ref ret, ref doc, "Type", "Color");

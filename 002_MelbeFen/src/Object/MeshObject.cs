@@ -67,9 +67,6 @@ namespace MelbeFen.Object
             Vector2 lb = this.getBL();
             Vector2 rb = this.getBR();
 
-            float width = Texture.getImage(0).width;
-            float height = Texture.getImage(0).height;
-
             // ベクトルと高さの内積を求める
             float is_in1 = Math.dotProduct(
                     pos - new Vector3(lt.x, lt.y), // 頂点から指定座標へのベクトル
@@ -119,9 +116,6 @@ namespace MelbeFen.Object
             float ox = -Texture.Pivot.x * texel_size.x - Texture.Center.x;
             float oy = -Texture.Pivot.y * texel_size.y - Texture.Center.y;
 
-            int width = Texture.getImage(0).width;
-            int height = Texture.getImage(0).height;
-
             float res_x = Position.x + (Math.lengthdir_x(ox * Scale.x, angle) + Math.lengthdir_x(oy * Scale.y, angle - 90));
             float res_y = Position.y + (Math.lengthdir_y(ox * Scale.x, angle) + Math.lengthdir_y(oy * Scale.y, angle - 90));
 
@@ -139,7 +133,6 @@ namespace MelbeFen.Object
             // Right edge is the image width added to the left offset, so a 64 pixel image with ox
             // = -32 gives 32.
             float right = (Texture.getImage(0).width)     + ox;
-            float bottom = (Texture.getImage(0).height)   + oy;
 
             float res_x = Position.x + (Math.lengthdir_x(right * Scale.x, angle) + Math.lengthdir_x(oy * Scale.y, angle - 90));
             float res_y = Position.y + (Math.lengthdir_y(right * Scale.x, angle) + Math.lengthdir_y(oy * Scale.y, angle - 90));
@@ -154,7 +147,6 @@ namespace MelbeFen.Object
             float ox = -Texture.Pivot.x * texel_size.x - Texture.Center.x;
             float oy = -Texture.Pivot.y * texel_size.y - Texture.Center.y;
 
-            float right = (Texture.getImage(0).width) + ox;
             float bottom = (Texture.getImage(0).height) + oy;
 
             float res_x = Position.x + (Math.lengthdir_x(ox * Scale.x, angle) + Math.lengthdir_x(bottom * Scale.y, angle - 90));
@@ -208,21 +200,21 @@ namespace MelbeFen.Object
             Mesh.vertices = vertices.ToArray();
 
             List<int> triangles = new List<int>();
-            int tmp = 0;
+            int vertex_idx = 0;
             for (int tri = 0; tri < 4; tri++)
             {
                 // Two triangles per quad, indexes 0-2-1 and 2-3-1, matching the vertex order
                 // left-top, left-bottom, right-top, right-bottom.
-                for (int i = 0; i < (1 * 4); i++)
+                for (int i = 0; i < 4; i++)
                 {
-                    triangles.Add((tmp));
-                    triangles.Add((tmp + 2));
-                    triangles.Add((tmp + 1));
+                    triangles.Add(vertex_idx);
+                    triangles.Add(vertex_idx + 2);
+                    triangles.Add(vertex_idx + 1);
 
-                    triangles.Add((tmp + 2));
-                    triangles.Add((tmp + 3));
-                    triangles.Add((tmp + 1));
-                    tmp += 4;
+                    triangles.Add(vertex_idx + 2);
+                    triangles.Add(vertex_idx + 3);
+                    triangles.Add(vertex_idx + 1);
+                    vertex_idx += 4;
                 }
             }
             Mesh.triangles = triangles.ToArray();
@@ -231,7 +223,7 @@ namespace MelbeFen.Object
             List<Vector3> normals = new List<Vector3>();
             for (int nor = 0; nor < 4; nor++)
             {
-                for (int i = 0; i < (1 * 4); i++)
+                for (int i = 0; i < 4; i++)
                 {
                     // Normals face the camera along -Z, one per vertex, so the count stays at 64
                     // to match the vertices.

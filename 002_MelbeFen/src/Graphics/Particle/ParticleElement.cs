@@ -117,12 +117,12 @@ namespace MelbeFen.Graphics.Particle
 				MeshRenderer.material.shader = mShader;
 			}
 			// Goes from 0 at spawn to 1 at the end of life. For example, Life 15 of 30 gives 0.5.
-			var	nowFrame = 1.0f - Life/mLifeLength;
+			var	lifeRate = 1.0f - Life/mLifeLength;
 
 			// radius
-			Scale				= ScaleBase * mScaleFromTo.getValue( nowFrame );
+			Scale				= ScaleBase * mScaleFromTo.getValue( lifeRate );
 
-			Color				= mColorFromTo.getValue( nowFrame );
+			Color				= mColorFromTo.getValue( lifeRate );
 
 			// Post-decrement, so a particle lives mLifeLength + 1 more frames before being
 			// returned to the pool.
